@@ -1,0 +1,10 @@
+namespace AcombaService.Model
+{
+    public class Config
+    {
+        public string AcombaExecutable { get; set; }
+
+        public string DataPath { get; set; }
+
+    }
+}

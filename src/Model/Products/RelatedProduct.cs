@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using AcombaService.DAO;
+using AcombaService.SDK;
+using AcoSDK;
+
+namespace AcombaService.Model.Products
+{
+    public class RelatedProduct : BaseEntity
+    {
+        public Product Product { get; set; }
+
+        public double Quantity{ get; set; }
+
+        /// <summary>
+        /// Flattens a kit into a list of components. A child's own components are added with
+        /// quantities multiplied by the child's quantity: 2 of a child that contains 3 of a part
+        /// gives 6.
+        /// </summary>
+        public static List<RelatedProduct> GetByProductNumber(string number, string language)
+        {
+            var components = (Components)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000CA-0000-000F-1000-000AC0BA1001")));
+
+            components.Key_CoMasterProductNumber = number;
+
+            var result = new List<RelatedProduct>();
+            if (components.FindKey(1, true) == 0)
+            {
+                int i=1;
+                // Child slots start at 1; the first null child number ends the list.
+                while(components.get_CoChildProductNumber(i) != null)
+                {
+                    var relProduct = new RelatedProduct();
+                    relProduct.Quantity = components[i];
+                    // Children are built with includeRelatedProduct false, so their
+                    // RelatedProducts are always null and the nested multiply below never runs.
+                    relProduct.Product = Product.CreateFromAcomba(ProductDAO.Instance.GetAcoProductByNumber(components.get_CoChildProductNumber(i)),language, false);
+
+                    // Children that can't be resolved are skipped; the index still moves on so the
+                    // loop can end.
+                    if (relProduct.Product == null)
+                    {
+                        i++;
+                        continue;
+                    }
+                    result.Add(relProduct);
+
+                    if (relProduct.Product.RelatedProducts != null && relProduct.Product.RelatedProducts.Count > 0)
+                    {
+                        for (int j = 0; j < relProduct.Product.RelatedProducts.Count; j++)
+                        {
+                            relProduct.Product.RelatedProducts[j].Quantity = relProduct.Product.RelatedProducts[j].Quantity * relProduct.Quantity;    
+                        }
+                        result.AddRange(relProduct.Product.RelatedProducts);
+                    }
+                    
+                    
+
+                    i++;
+                }
+                
+            }
+            return result;
+        }
+    }
+}

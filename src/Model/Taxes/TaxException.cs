@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+using TaxExceptionAcomba = AcoSDK.TaxException;
+
+namespace AcombaService.Model.Taxes
+{
+    /// <summary>
+    /// Reuses TaxGroup's shape; Label takes the exception's description instead of a group number.
+    /// </summary>
+    public class TaxException : TaxGroup
+    {
+        public static TaxException CreateFromAcomba(TaxExceptionAcomba taxExceptionAcomba)
+        {
+            if (taxExceptionAcomba == null) return null;
+
+            var taxGroup = new TaxException();
+
+            taxGroup.Taxes = new List<Tax>();
+            taxGroup.Label = taxExceptionAcomba.TeDescription;
+            taxGroup.Cp = taxExceptionAcomba.CardPos;
+            taxGroup.Unique = taxExceptionAcomba.TeUnique;
+
+            // Same slot walk as TaxGroup: 1-based and stopping at the first empty slot.
+            for (int idx = 1; idx <= MAX_TAXES; idx++)
+            {
+                if (taxExceptionAcomba[idx] == 0)
+                    break;
+
+                taxGroup.Taxes.Add(Tax.CreateFromAcoSDK(taxExceptionAcomba, idx));
+            }
+
+            return taxGroup;
+        }
+    }
+}

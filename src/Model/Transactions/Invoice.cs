@@ -1,0 +1,6 @@
+namespace AcombaService.Model.Transactions
+{
+    public class Invoice : Transaction
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace AcombaService.Requests
+{
+    public class CreateInvoiceRequest : SaveTransactionRequest
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace AcombaService.Responses
+{
+    public class CreateInvoiceResponse : SaveTransactionResponse
+    {
+    }
+}

@@ -1,0 +1,226 @@
+using AcoSDK;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Runtime.InteropServices;
+using System.Threading;
+using static AcoSDK.AcombaX;
+
+namespace AcombaService.SDK
+{
+    public class SDKWrapper
+    {
+        private SDKWrapper() { }
+
+        /// <summary>
+        /// The finalizer runs on the finalizer thread and decrements the count like any other
+        /// Logout.
+        /// </summary>
+        ~SDKWrapper()
+        {
+            Logout();
+        }
+
+        private static readonly log4net.ILog LOG = log4net.LogManager.GetLogger(typeof(SDKWrapper));
+        private static SDKWrapper instance = null;
+        public static SDKWrapper Instance
+        {
+            get
+            {
+                // The check and assignment are unsynchronized, so concurrent first calls can each
+                // create an instance.
+                if (instance == null)
+                {
+                    instance = new SDKWrapper();
+                }
+                return instance;
+            }
+        }
+        private AcombaX acomba;
+        private Configuration.Config config = null;
+        private int inProgressOperations = 0;
+        /// <summary>
+        /// Logs in once to validate the settings, then logs out; only config errors are logged,
+        /// other exceptions propagate and skip the Logout.
+        /// </summary>
+        public void InitializeSDK(Configuration.Config config)
+        {
+            this.config = config;
+            try
+            {
+                Login(config);
+            }
+            catch (Exceptions.AcombaConfigException e)
+            {
+                LOG.Error(String.Format("Problem with Acomba Config {0}", e.Detail));
+            }
+            Logout();
+        }
+
+        public string GetVersion()
+        {
+            if (config != null && !string.IsNullOrWhiteSpace(config.Acomba.Executable) && File.Exists(config.Acomba.Executable))
+            {
+                FileVersionInfo info = FileVersionInfo.GetVersionInfo(config.Acomba.Executable);
+                return info.FileVersion;
+            }
+            return null;
+        }
+
+        public int GetSDKVersion()
+        {
+            Type type = Type.GetTypeFromCLSID(new Guid("00000115-0000-000F-1000-000AC0BA1001"));
+            AcoSDKX SDK = (AcoSDKX)Activator.CreateInstance(type);
+            return SDK.VaVersionSDK;
+        }
+
+        private void Login(Configuration.Config config)
+        {
+            // A positive count means an earlier Login completed, so a nested caller only bumps the
+            // count and reuses the open company instead of reopening it.
+            if (Volatile.Read(ref inProgressOperations) > 0)
+            {
+                // We Logged in successfully before, don't logout until all processes are completed
+                Interlocked.Increment(ref inProgressOperations);
+                return;
+            }
+            lock (this)
+            {
+                Type type = Type.GetTypeFromCLSID(new Guid("00000072-0000-000F-1000-000AC0BA1001"));
+                acomba = (AcombaX)Activator.CreateInstance(type);
+
+                type = Type.GetTypeFromCLSID(new Guid("00000115-0000-000F-1000-000AC0BA1001"));
+                AcoSDKX SDK = (AcoSDKX)Activator.CreateInstance(type);
+
+                type = Type.GetTypeFromCLSID(new Guid("00000076-0000-000F-1000-000AC0BA1001"));
+                User user = (User)Activator.CreateInstance(type);
+
+                int sdkVersion = SDK.VaVersionSDK;
+                int val_ = SDK.Start(sdkVersion);
+
+                if (val_ != 0)
+                {
+                    throw new Exception(GetErrorMessage(val_));
+                }
+                // A null argument falls back to the stored config; if both are null the SDK is
+                // started but no company is opened and the count is not raised.
+                config = config ?? this.config;
+                if (config == null)
+                    return;
+
+                LOG.Debug("Login using config " + Utilities.JSonConverter.ConvertObjectToJSon(config));
+
+                if (!Directory.Exists(config.Acomba.DataPath))
+                {
+                    throw new Exception($"`{config.Acomba.DataPath}` not found");
+                }
+
+                int company = acomba.CompanyExists(config.Acomba.DataPath);
+                if (company == 0)
+                {
+                    // CompanyExists returns no error code, so this message is built from the Start
+                    // result, which is zero at this point.
+                    throw new Exceptions.AcombaConfigException("invalidDataPath", config.Acomba.DataPath, GetErrorMessage(val_));
+                }
+
+                val_ = acomba.OpenCompany(config.InstallationPath, config.Acomba.DataPath);
+                if (val_ != 0)
+                {
+                    throw new Exceptions.AcombaConfigException("invalidDataPath", config.Acomba.DataPath, GetErrorMessage(val_));
+                }
+
+                user.PKey_UsNumber = config.Acomba.Username;
+                // Looks up the user record by the number set just above; the returned card
+                // position is what LogCurrentUser needs.
+                val_ = user.FindKey(1, true);
+                if (val_ != 0)
+                {
+                    if (val_ == AcombaStatus.NOT_FOUND)
+                    {
+                        throw new Exceptions.AcombaConfigException("userNotFound", config.Acomba.Username, null);
+                    }
+                    else
+                    {
+                        throw new Exception(GetErrorMessage(val_));
+                    }
+                }
+
+
+                val_ = acomba.LogCurrentUser(user.Key_UsCardPos, config.Acomba.Password);
+                if (val_ != 0)
+                {
+                    throw new Exceptions.AcombaConfigException("msgError_Unauthorized", "", null);
+                }
+
+                // The count is raised only after every step succeeds; any throw above leaves it
+                // unchanged while the COM objects stay assigned.
+                Interlocked.Increment(ref inProgressOperations);
+            }
+        }
+        private void Logout()
+        {
+            lock (this)
+            {
+                // Every Logout decrements, even one whose Login threw before reaching the
+                // increment, so a failed Login followed by Logout can drive the count below zero.
+                Interlocked.Decrement(ref inProgressOperations);
+                if (Volatile.Read(ref inProgressOperations) > 0)
+                {
+                    LOG.Warn("Another operation needs Acomba to stay logged in...");
+                    return;
+                }
+                if (acomba == null)
+                    return;
+                LOG.Info("Logout");
+                acomba?.CloseCompany();
+                acomba = null;
+            }
+        }
+
+        public string GetErrorMessage(int error)
+        {
+            // Without an open session a fresh COM object is created only to translate the code, so
+            // messages stay available after Logout or a failed Login.
+            if (acomba == null)
+            {
+                Type type = Type.GetTypeFromCLSID(new Guid("00000072-0000-000F-1000-000AC0BA1001"));
+                return ((AcombaX)Activator.CreateInstance(type)).GetErrorMessage(error);
+            }
+
+            return acomba.GetErrorMessage(error);
+        }
+
+        public void TestConfig(Configuration.Config config)
+        {
+            LOG.Info("Test config started");
+            Login(config);
+            LOG.Info("Test config completed");
+            Logout();
+        }
+
+        public object ExecuteInAcombaSession(AcombaSessionTemplateCallback callback, Dictionary<string, object> data = null)
+        {
+            Login(config);
+            // A callback exception skips Logout, leaving the count raised and the company open.
+            var data_ = callback?.DoInAcomba(data);
+            Logout();
+            return data_;
+        }
+
+        /// <summary>
+        /// Reconnect drops one reference and takes it back; the company is closed and reopened only
+        /// when no other operation holds the session.
+        /// </summary>
+        public void Reconnect()
+        {
+            Logout();
+            Login(config);
+        }
+
+        public string GetAcombaExecutable()
+        {
+            return config?.Acomba?.Executable;
+        }
+    }
+}
