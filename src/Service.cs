@@ -11,6 +11,7 @@ using Amazon.SQS.Model;
 using Utilities;
 using Utilities.Http;
 using Utilities.SQS;
+using AcombaService.SQS;
 using Utilities.SQS.Requests;
 using Utilities.Responses;
 using log4net;

@@ -91,7 +91,7 @@ namespace AcombaService.Configuration
 		/// Loads configuration from file
 		/// </summary>
 		/// <returns></returns>
-		public static Config ReadFromXmlFile(string path)
+		public static Config ReadFromXmlFile(string path = null)
 		{
 			Config config = null;
 

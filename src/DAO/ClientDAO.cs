@@ -1,10 +1,10 @@
-using AcombaService.Context;
 using AcombaService.Model.Clients;
 using Utilities.SQS.Requests;
 using System;
 using System.Collections.Generic;
 using log4net;
 using Utilities.SQS;
+using AcombaService.SQS;
 using AcoSDK;
 using AcombaService.Exceptions;
 using AcombaService.SDK;
@@ -109,6 +109,56 @@ namespace AcombaService.DAO
             } else if (rCode == AcombaStatus.NOT_FOUND)
                 return null;
             throw new Exception(I18n.Get("error") + ": " + SDKWrapper.Instance.GetErrorMessage(rCode));
+        }
+
+        /// <summary>
+        /// Adds a customer card made from the client; a blank number gets the next free one. Each
+        /// related entity is checked first and refused with its own message.
+        /// </summary>
+        public AcoSDK.Customer CreateCustomer(Client client)
+        {
+            AcoSDK.Customer customer = new AcoSDK.Customer();
+            customer.BlankCard();
+            customer.CuNumber = client.Number;
+            customer.CuName = client.Label;
+            customer.CuActive = 1;
+            customer.CuCareOf = client.CareOf;
+            customer.CuAddress = client.Address;
+            customer.CuCity = client.City;
+            customer.CuPostalCode = client.PostalCode;
+            customer.CuProvince = client.Province;
+            customer.CuISOCountryCode = client.IsoCountry;
+            SetPhone(customer, PhoneType.Ph_Number, client.PhoneMain, client.PhoneMainExt, client.PhoneMainDesc);
+            SetPhone(customer, PhoneType.Ph_Fax, client.Fax, client.FaxExt, client.FaxDesc);
+            SetPhone(customer, PhoneType.Ph_User1, client.PhoneUser1, client.PhoneUser1Ext, client.PhoneUser1Desc);
+            SetPhone(customer, PhoneType.Ph_User2, client.PhoneUser2, client.PhoneUser2Ext, client.PhoneUser2Desc);
+            customer.CuEMail[EMailType.EMail_One] = client.Email;
+            customer.CuEMail[EMailType.EMail_Two] = client.EmailPersonal;
+            customer.CuEMail[EMailType.EMail_Three] = client.EmailOther;
+            customer.CuLanguage = client.Language;
+            customer.CuComment = client.Comment;
+            customer.CuPrintCommentInTransactions = client.PrintCommentInTransactions ? 1 : 0;
+            customer.CuShowComment = client.ShowComment ? 1 : 0;
+            customer.CuTaxGroupCP = ValidateRelatedEntity(TaxGroupDAO.Instance, client.TaxGroup?.Cp ?? 0, "invalidTaxGroup");
+            customer.CuTerritoryCP = ValidateRelatedEntity(TerritoryDAO.Instance, client.Territory?.Cp ?? 0, "invalidTerritory");
+            customer.CuProjectCP = ValidateRelatedEntity(ProjectDAO.Instance, client.Project?.Cp ?? 0, "invalidProject");
+            customer.CuTermCP = ValidateRelatedEntity(PaymentTermDAO.Instance, client.PaymentTerm?.Cp ?? 0, "invalidPaymentTerm");
+            customer.CuSalesRepCP = ValidateRelatedEntity(SalesRepDAO.Instance, client.SalesRep?.Cp ?? 0, "invalidSalesRep");
+
+            int rCode = customer.AddCard();
+            if (rCode != AcombaStatus.SUCCESS)
+            {
+                throw new Exception(I18n.Get("error") + ": " + SDKWrapper.Instance.GetErrorMessage(rCode));
+            }
+            LOG.Info(string.Format("Customer {0} created. CP = {1}", customer.CuNumber, customer.CardPos));
+            return customer;
+        }
+
+        private static void SetPhone(AcoSDK.Customer customer, PhoneType type, string number, string extension, string description)
+        {
+            customer.CuPhoneNumber[type] = number;
+            customer.CuPhoneExtention[type] = extension;
+            customer.CuPhoneDescription[type] = description;
         }
 
         public AcoSDK.Customer UpdateInvoicedTo(AcoSDK.Customer customer, AcoSDK.Customer invoicedToCustomer)

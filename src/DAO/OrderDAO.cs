@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using Utilities.SQS;
+using AcombaService.SQS;
 using Utilities.SQS.Requests;
 
 namespace AcombaService.DAO
@@ -31,6 +32,29 @@ namespace AcombaService.DAO
         private OrderDAO()
         { }
 
+        public override object GetAcombaEntityByCp(int cp)
+        {
+            // CP 0 means no invoicing card and returns null without a read.
+            if (cp == 0) return null;
+            var invoicing = new AcoSDK.Invoicing();
+            int status = invoicing.GetCard(cp);
+            if (status == AcombaStatus.SUCCESS)
+            {
+                return invoicing;
+            }
+            else if (status == AcombaStatus.NOT_FOUND)
+            {
+                LOG.Warn($"Invoicing with CP : {cp} not found");
+                return null;
+            }
+            throw new Exception(I18n.Get("error") + ": " + SDKWrapper.Instance.GetErrorMessage(status));
+        }
+
+        protected override int GetUnique(object acombaEntity)
+        {
+            return ((AcoSDK.Invoicing)acombaEntity).InUnique;
+        }
+
         public int GetCardPosForNumber(string number)
         {
 
@@ -39,7 +63,7 @@ namespace AcombaService.DAO
 
             // A new Invoicing COM object is created on every call, so key and cursor state never
             // carry over between lookups.
-            var mAcombaInvoicingAddnew = Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000E0-0000-000F-1000-000AC0BA1001"))) as AcoSDK.Invoicing;
+            var mAcombaInvoicingAddnew = new AcoSDK.Invoicing();
 
             mAcombaInvoicingAddnew.BlankKey();
             mAcombaInvoicingAddnew.Key_InInvoiceType = AcoSDK.InvoicingType.ITp_Order;
@@ -102,8 +126,8 @@ namespace AcombaService.DAO
             var responses = new List<object>();
             // The transaction object is only passed to Order.CreateFromAcomba and logged; the
             // invoicing cursor drives the loop.
-            var acombaTransaction = Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000E4-0000-000F-1000-000AC0BA1001"))) as AcoSDK.Transaction;
-            var acombaInvoicing = Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000E0-0000-000F-1000-000AC0BA1001"))) as AcoSDK.Invoicing;
+            var acombaTransaction = new AcoSDK.Transaction();
+            var acombaInvoicing = new AcoSDK.Invoicing();
 
             try
             {
@@ -182,9 +206,9 @@ namespace AcombaService.DAO
                 // or not, and it also marks the last item for the flush below.
                 count++;
                 var acombaResponse = new ImportOrderResponse(number);
-                var acombaTransaction = Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000E4-0000-000F-1000-000AC0BA1001"))) as AcoSDK.Transaction;
+                var acombaTransaction = new AcoSDK.Transaction();
                 #region GET ORDER
-                var acombaInvoicing = Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000E0-0000-000F-1000-000AC0BA1001"))) as AcoSDK.Invoicing;
+                var acombaInvoicing = new AcoSDK.Invoicing();
                 acombaInvoicing.Key_InInvoiceType = AcoSDK.InvoicingType.ITp_Order;
                 acombaInvoicing.Key_InInvoiceNumber = number;
                 try

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Utilities.SQS;
+using AcombaService.SQS;
 using Utilities.SQS.Requests;
 
 namespace AcombaService.DAO
@@ -41,7 +42,7 @@ namespace AcombaService.DAO
             // A position of zero is treated as "no record" and returns null without touching the
             // accounting system.
             if (cp == 0) return null;
-            CustomerTerm acoPaymentTerm = (CustomerTerm)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000D8-0000-000F-1000-000AC0BA1001")));
+            CustomerTerm acoPaymentTerm = new CustomerTerm();
 
             int status = acoPaymentTerm.GetCard(cp);
             // Unlike the other lookups here, a not-found status returns null silently, with no
@@ -64,7 +65,7 @@ namespace AcombaService.DAO
 
         public int StreamToProgression(SyncRequest syncRequest)
         {
-            CustomerTerm acoPaymentTerm = (CustomerTerm)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000D8-0000-000F-1000-000AC0BA1001")));
+            CustomerTerm acoPaymentTerm = new CustomerTerm();
             int totalSend = 0;
             // Payment terms are always sent in full; the request's sync mode and last sync time
             // are ignored here.

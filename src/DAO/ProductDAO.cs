@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Utilities.SQS;
+using AcombaService.SQS;
 using Utilities.SQS.Requests;
 
 namespace AcombaService.DAO
@@ -43,7 +44,7 @@ namespace AcombaService.DAO
 
         public AcoSDK.Product GetAcoProductByNumber(string number)
         {
-            AcoSDK.Product acoProduct = (AcoSDK.Product)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000BE-0000-000F-1000-000AC0BA1001")));
+            AcoSDK.Product acoProduct = new AcoSDK.Product();
 
             acoProduct.PKey_PrNumber = number;
             // Looks the product up by its number key; only SUCCESS yields a record, and any status
@@ -67,7 +68,7 @@ namespace AcombaService.DAO
         {
             // A position of zero means "no product" and returns null.
             if (cp == 0) return null;
-            AcoSDK.Product acoProduct = (AcoSDK.Product)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000BE-0000-000F-1000-000AC0BA1001")));
+            AcoSDK.Product acoProduct = new AcoSDK.Product();
 
             int status = acoProduct.GetCard(cp);
             if (status == AcombaStatus.SUCCESS)
@@ -93,7 +94,7 @@ namespace AcombaService.DAO
 
         public int StreamToProgression(SyncRequest syncRequest)
         {
-            AcoSDK.Product acoProduct = (AcoSDK.Product)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000BE-0000-000F-1000-000AC0BA1001")));
+            AcoSDK.Product acoProduct = new AcoSDK.Product();
             int totalSend = 0;
             int status = acoProduct.FirstKey(1, true);
             List<object> products = new List<object>();
@@ -101,7 +102,7 @@ namespace AcombaService.DAO
             {
                 // In full mode every product is sent; otherwise only products modified at or after
                 // the last sync, so one modified exactly at LastSync is sent again.
-                if (syncRequest.Mode == SyncMode.Full || acoProduct.PrTimeModified >= syncRequest.LastSync)
+                if (syncRequest.Mode == SyncMode.FULL || acoProduct.PrTimeModified >= syncRequest.LastSync)
                 {
                     // Counts only products that pass the filter, so the return value is what was
                     // queued, not what was scanned.
@@ -135,7 +136,7 @@ namespace AcombaService.DAO
         public AcoSDK.Product022 GetAcoProduct022ByCP(int cp)
         {
             if (cp == 0) return null;
-            AcoSDK.Product022 acoProduct = (AcoSDK.Product022)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("0000021D-0000-000F-1000-000AC0BA1022")));
+            AcoSDK.Product022 acoProduct = new AcoSDK.Product022();
 
             int status = acoProduct.GetCard(cp);
             if (status == AcombaStatus.SUCCESS)
@@ -159,7 +160,7 @@ namespace AcombaService.DAO
         public AcoSDK.Product033 GetAcoProduct033ByCP(int cp)
         {
             if (cp == 0) return null;
-            AcoSDK.Product033 acoProduct = (AcoSDK.Product033)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("00000421-0000-000F-1000-000AC0BA1033")));
+            AcoSDK.Product033 acoProduct = new AcoSDK.Product033();
 
             int status = acoProduct.GetCard(cp);
             if (status == AcombaStatus.SUCCESS)

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Utilities.SQS;
+using AcombaService.SQS;
 using Utilities.SQS.Requests;
 
 namespace AcombaService.DAO
@@ -35,7 +36,7 @@ namespace AcombaService.DAO
         {
             // A position of zero means "no group" and returns null.
             if (cp == 0) return null;
-            ProductGroup acoProductGroup = (ProductGroup)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000C0-0000-000F-1000-000AC0BA1001")));
+            ProductGroup acoProductGroup = new ProductGroup();
 
             int status = acoProductGroup.GetCard(cp);
             if (status == SDK.AcombaStatus.SUCCESS)
@@ -56,7 +57,7 @@ namespace AcombaService.DAO
 
         public int StreamToProgression(SyncRequest syncRequest)
         {
-            AcoSDK.ProductGroup acoProductGroup = (AcoSDK.ProductGroup)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000C0-0000-000F-1000-000AC0BA1001")));
+            AcoSDK.ProductGroup acoProductGroup = new AcoSDK.ProductGroup();
             int totalSend = 0;
             // Product groups are always streamed in full, whatever the sync mode.
             int status = acoProductGroup.FirstKey(1, true);
@@ -93,7 +94,7 @@ namespace AcombaService.DAO
         {
             // A group number of zero is treated as "no group" and returns null without a lookup.
             if (number == 0) return null;
-            AcoSDK.ProductGroup acoProductGroup = (AcoSDK.ProductGroup)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000C0-0000-000F-1000-000AC0BA1001")));
+            AcoSDK.ProductGroup acoProductGroup = new AcoSDK.ProductGroup();
 
             acoProductGroup.PKey_PGNumber = number;
             // Looks the group up by its number key rather than by record position.

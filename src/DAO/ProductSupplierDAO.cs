@@ -31,7 +31,7 @@ namespace AcombaService.DAO
         {
             // A position of zero means "no supplier" and returns null.
             if (cp == 0) return null;
-            ProductSupplier acoProductSupplier = (ProductSupplier)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000C6-0000-000F-1000-000AC0BA1001")));
+            ProductSupplier acoProductSupplier = new ProductSupplier();
 
             int status = acoProductSupplier.GetCard(cp);
             if (status == SDK.AcombaStatus.SUCCESS)

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Utilities.SQS;
+using AcombaService.SQS;
 using Utilities.SQS.Requests;
 
 namespace AcombaService.DAO
@@ -34,7 +35,7 @@ namespace AcombaService.DAO
 
         public int StreamToProgression(SyncRequest syncRequest)
         {
-            AcoSDK.Project acoProject = (AcoSDK.Project)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000A4-0000-000F-1000-000AC0BA1001")));
+            AcoSDK.Project acoProject = new AcoSDK.Project();
             int totalSend = 0;
             int status = acoProject.FirstKey(1, true);
             List<object> projects = new List<object>();
@@ -42,7 +43,7 @@ namespace AcombaService.DAO
             {
                 // In full mode every project is sent; otherwise only projects changed at or after
                 // LastSync, boundary included.
-                if (syncRequest.Mode == SyncMode.Full || acoProject.PrTimeModified >= syncRequest.LastSync)
+                if (syncRequest.Mode == SyncMode.FULL || acoProject.PrTimeModified >= syncRequest.LastSync)
                 {
                     // The count covers only projects that were queued, not every project scanned.
                     totalSend ++;
@@ -66,7 +67,7 @@ namespace AcombaService.DAO
         {
             // A position of zero means "no project" and returns null.
             if (cp == 0) return null;
-            AcoSDK.Project acoProject = (AcoSDK.Project)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000A4-0000-000F-1000-000AC0BA1001")));
+            AcoSDK.Project acoProject = new AcoSDK.Project();
 
             int status = acoProject.GetCard(cp);
             if (status == SDK.AcombaStatus.SUCCESS)

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Utilities.SQS;
+using AcombaService.SQS;
 using Utilities.SQS.Requests;
 
 namespace AcombaService.DAO
@@ -34,7 +35,7 @@ namespace AcombaService.DAO
 
         public int StreamToProgression(SyncRequest syncRequest)
         {
-            AcoSDK.SalesRep acoSalesRep = (AcoSDK.SalesRep)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000D2-0000-000F-1000-000AC0BA1001")));
+            AcoSDK.SalesRep acoSalesRep = new AcoSDK.SalesRep();
             int totalSend = 0;
             // Sales reps are always sent in full; the sync mode and last sync time are not
             // checked.
@@ -63,7 +64,7 @@ namespace AcombaService.DAO
         {
             // A position of zero means "no sales rep" and returns null.
             if (cp == 0) return null;
-            AcoSDK.SalesRep acoSalesRep = (AcoSDK.SalesRep)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000D2-0000-000F-1000-000AC0BA1001")));
+            AcoSDK.SalesRep acoSalesRep = new AcoSDK.SalesRep();
 
             int status = acoSalesRep.GetCard(cp);
             if (status == SDK.AcombaStatus.SUCCESS)

@@ -32,7 +32,7 @@ namespace AcombaService.DAO
         {
             // A position of zero is treated as "no segment" and returns null without a lookup.
             if (cp == 0) return null;
-            AcoSDK.Segment acoSegment = (AcoSDK.Segment)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000BC-0000-000F-1000-000AC0BA1001")));
+            AcoSDK.Segment acoSegment = new AcoSDK.Segment();
 
             int status = acoSegment.GetCard(cp);
             if (status == SDK.AcombaStatus.SUCCESS)

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Utilities.SQS;
-using Utilities.SQS.Responses.SyncResponses;
 
 namespace AcombaService.DAO
 {
@@ -53,10 +52,10 @@ namespace AcombaService.DAO
                 // Below SDK version 29 the Tax class is used, and from 29 on the Tax029 class;
                 // both are returned as ITax.
                 if (SDK.SDKWrapper.Instance.GetSDKVersion() < 29) {
-                    tax = (AcoSDK.Tax)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("0000007A-0000-000F-1000-000AC0BA1001")));
+                    tax = new AcoSDK.Tax();
                     status = ((AcoSDK.Tax)tax).GetCard(taxGroup[i]);
                 } else {
-                    tax = (AcoSDK.Tax029)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000003D1-0000-000F-1000-000AC0BA1029")));
+                    tax = new AcoSDK.Tax029();
                     status = ((AcoSDK.Tax029)tax).GetCard(taxGroup[i]);
                 }
                 // A referenced tax that cannot be read throws rather than being skipped, including
@@ -73,7 +72,7 @@ namespace AcombaService.DAO
             // A position of zero means "no tax" and returns null.
             if (cp == 0) return null;
             // Always reads through the Tax class, whatever the SDK version.
-            AcoSDK.Tax acoTax = (AcoSDK.Tax)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("0000007A-0000-000F-1000-000AC0BA1001")));
+            AcoSDK.Tax acoTax = new AcoSDK.Tax();
 
             int status = acoTax.GetCard(cp);
             if (status == SDK.AcombaStatus.SUCCESS)

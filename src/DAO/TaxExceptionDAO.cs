@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Utilities.SQS;
+using AcombaService.SQS;
 using Utilities.SQS.Requests;
 
 namespace AcombaService.DAO
@@ -41,7 +42,7 @@ namespace AcombaService.DAO
     {
       // One COM object serves as a cursor for the whole loop. Each FirstKey or NextKey call
       // reloads its fields, so every record is mapped before moving on.
-      AcoSDK.TaxException taxException = (AcoSDK.TaxException)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("0000007E-0000-000F-1000-000AC0BA1001")));
+      AcoSDK.TaxException taxException = new AcoSDK.TaxException();
       int count = 0;
       int returnCode = taxException.FirstKey(1, true);
       List<object> taxExceptions = new List<object>();
@@ -69,7 +70,7 @@ namespace AcombaService.DAO
     {
       // A key of 0 is treated as no record and returns null without touching the SDK.
       if (cp == 0) return null;
-      AcoSDK.TaxException taxException = (AcoSDK.TaxException)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("0000007E-0000-000F-1000-000AC0BA1001")));
+      AcoSDK.TaxException taxException = new AcoSDK.TaxException();
       int returnCode = taxException.GetCard(cp);
       if (returnCode == AcombaStatus.SUCCESS)
       {

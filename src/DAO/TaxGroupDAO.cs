@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Utilities.SQS;
+using AcombaService.SQS;
 using Utilities.SQS.Requests;
 
 namespace AcombaService.DAO
@@ -36,7 +37,7 @@ namespace AcombaService.DAO
     public int StreamToProgression(SyncRequest syncRequest)
     {
       // Each record is copied into a model object before NextKey moves the shared cursor.
-      AcoSDK.TaxGroup taxGroup = (AcoSDK.TaxGroup)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("0000007C-0000-000F-1000-000AC0BA1001")));
+      AcoSDK.TaxGroup taxGroup = new AcoSDK.TaxGroup();
       int count = 0;
       int returnCode = taxGroup.FirstKey(1, true);
       List<object> tGroups = new List<object>();
@@ -63,7 +64,7 @@ namespace AcombaService.DAO
     {
       // Key 0 returns null right away, so a missing reference is never logged as not found.
       if (cp == 0) return null;
-      AcoSDK.TaxGroup taxGroup = (AcoSDK.TaxGroup)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("0000007C-0000-000F-1000-000AC0BA1001")));
+      AcoSDK.TaxGroup taxGroup = new AcoSDK.TaxGroup();
       int returnCode = taxGroup.GetCard(cp);
       if (returnCode == AcombaStatus.SUCCESS)
       {

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Utilities.SQS;
+using AcombaService.SQS;
 using Utilities.SQS.Requests;
 
 namespace AcombaService.DAO
@@ -35,7 +36,7 @@ namespace AcombaService.DAO
 
     public int StreamToProgression(SyncRequest syncRequest)
     {
-      AcoSDK.Territory territory = (AcoSDK.Territory)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000D0-0000-000F-1000-000AC0BA1001")));
+      AcoSDK.Territory territory = new AcoSDK.Territory();
       int count = 0;
       // This walk stops on the first nonzero return code. Any records after a failure are not
       // sent, and the count reports only those read so far.
@@ -62,7 +63,7 @@ namespace AcombaService.DAO
     {
       // Zero means no key. The SDK is only asked about nonzero keys.
       if (cp == 0) return null;
-      AcoSDK.Territory territory = (AcoSDK.Territory)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000D0-0000-000F-1000-000AC0BA1001")));
+      AcoSDK.Territory territory = new AcoSDK.Territory();
       int returnCode = territory.GetCard(cp);
       if (returnCode == AcombaStatus.SUCCESS)
       {

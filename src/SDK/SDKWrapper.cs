@@ -70,8 +70,7 @@ namespace AcombaService.SDK
 
         public int GetSDKVersion()
         {
-            Type type = Type.GetTypeFromCLSID(new Guid("00000115-0000-000F-1000-000AC0BA1001"));
-            AcoSDKX SDK = (AcoSDKX)Activator.CreateInstance(type);
+            AcoSDKX SDK = new AcoSDKX();
             return SDK.VaVersionSDK;
         }
 
@@ -87,14 +86,11 @@ namespace AcombaService.SDK
             }
             lock (this)
             {
-                Type type = Type.GetTypeFromCLSID(new Guid("00000072-0000-000F-1000-000AC0BA1001"));
-                acomba = (AcombaX)Activator.CreateInstance(type);
+                acomba = new AcombaX();
 
-                type = Type.GetTypeFromCLSID(new Guid("00000115-0000-000F-1000-000AC0BA1001"));
-                AcoSDKX SDK = (AcoSDKX)Activator.CreateInstance(type);
+                AcoSDKX SDK = new AcoSDKX();
 
-                type = Type.GetTypeFromCLSID(new Guid("00000076-0000-000F-1000-000AC0BA1001"));
-                User user = (User)Activator.CreateInstance(type);
+                User user = new User();
 
                 int sdkVersion = SDK.VaVersionSDK;
                 int val_ = SDK.Start(sdkVersion);
@@ -184,8 +180,7 @@ namespace AcombaService.SDK
             // messages stay available after Logout or a failed Login.
             if (acomba == null)
             {
-                Type type = Type.GetTypeFromCLSID(new Guid("00000072-0000-000F-1000-000AC0BA1001"));
-                return ((AcombaX)Activator.CreateInstance(type)).GetErrorMessage(error);
+                return new AcombaX().GetErrorMessage(error);
             }
 
             return acomba.GetErrorMessage(error);

@@ -11,11 +11,38 @@ using AcombaService.SDK;
 
 namespace AcombaService.SQS
 {
-	public static class SQSSender
+	public class SQSSender
 	{
 		private static readonly ILog LOG = LogManager.GetLogger(typeof(SQSSender));
 
-		public static void SendResponse(String queueUrl, String responseJson, Dictionary<String, String> extraAttributes)
+		public static SQSSender Instance { get; } = new SQSSender();
+
+		private PLiveConfig plive;
+		private string agentVersion;
+		private string acombaVersion;
+
+		private SQSSender() { }
+
+		/// <summary>
+		/// Keeps the command-server settings and versions used when errors are posted to it.
+		/// </summary>
+		public void Initialize(PLiveConfig plive, string agentVersion, string acombaVersion)
+		{
+			this.plive = plive;
+			this.agentVersion = agentVersion;
+			this.acombaVersion = acombaVersion;
+		}
+
+		/// <summary>
+		/// True when the queue carries the tag MarkedForDeletion with value "true".
+		/// </summary>
+		public static bool IsQueueMarkedForDeletion(string queueUrl)
+		{
+			var tags = AwsClientManager.get().getAmazonSQS().ListQueueTags(new ListQueueTagsRequest { QueueUrl = queueUrl }).Tags;
+			return tags != null && tags.TryGetValue("MarkedForDeletion", out var value) && "true".Equals(value);
+		}
+
+		public void SendResponse(String queueUrl, String responseJson, Dictionary<String, String> extraAttributes)
 		{
 			var client = AwsClientManager.get().getAmazonSQS();
 			var sendMessageRequest = new SendMessageRequest(queueUrl, responseJson);
@@ -23,7 +50,7 @@ namespace AcombaService.SQS
 			client.SendMessage(sendMessageRequest);
 		}
 
-		public static void SendResponse(String queueUrl, BaseResponse response, long jobStatusId)
+		public void SendResponse(String queueUrl, BaseResponse response, long jobStatusId)
 		{
 			SyncStatus status;
 			// A response with an exception is still queued, tagged ERROR, after it has been posted
@@ -41,14 +68,14 @@ namespace AcombaService.SQS
 			SendResponse(queueUrl, JSonConverter.ConvertObjectToJSon(response), new Dictionary<String, String> { { "status", status.ToString() } });
 		}
 
-		public static void SendCompleted(String queueUrl, int total)
+		public void SendCompleted(String queueUrl, int total)
 		{
 			// The completion message body is the fixed text "DONE"; consumers read status and
 			// total from the attributes.
 			SendResponse(queueUrl, "DONE", new Dictionary<String, String> { { "status", SyncStatus.COMPLETED.ToString() }, { "total", total.ToString() } });
 		}
 
-		public static void SendEntities(String queueUrl, List<Object> entities)
+		public void SendEntities(String queueUrl, List<Object> entities)
 		{
 			// An empty list returns before any client call, so no batch request is made.
 			if (entities.Count == 0)
@@ -87,16 +114,16 @@ namespace AcombaService.SQS
 			}
 		}
 
-		public static void SendEntity(String queueUrl, Object entity)
+		public void SendEntity(String queueUrl, Object entity)
 		{
 			var jsonString = JSonConverter.ConvertObjectToJSonMinimized(entity);
 			SendResponse(queueUrl, jsonString, new Dictionary<String, String> { { "status", SyncStatus.READY.ToString() } });
 		}
 
-		private static void SendErrorToProgression(long jobStatusId, BaseResponse baseResponse)
+		private void SendErrorToProgression(long jobStatusId, BaseResponse baseResponse)
 		{
 			String jsonBaseResponse = JSonConverter.ConvertObjectToJSon(baseResponse);
-			HttpUtils.SendToProgression(Config.ReadFromXmlFile(null).PLive, "POST", String.Concat("/JobStatus/", jobStatusId), SDKWrapper.Instance.GetVersion(), Service.VERSION, jsonBaseResponse);
+			HttpUtils.SendToProgression(plive, "POST", String.Concat("/JobStatus/", jobStatusId), acombaVersion, agentVersion, jsonBaseResponse);
 		}
 
 	}

@@ -239,10 +239,10 @@ namespace AcombaService.Model.Products
         {
             if (productAcomba.PrSegmentCP == 0) return null;
 
-            var segment = (AcoSDK.Segment)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000BC-0000-000F-1000-000AC0BA1001")));
-            var category = (AcoSDK.Category)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000B8-0000-000F-1000-000AC0BA1001")));
-            var categoryItem = (AcoSDK.CategoryItem)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000BA-0000-000F-1000-000AC0BA1001")));
-            var productItem = (AcoSDK.ProductItem)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000C2-0000-000F-1000-000AC0BA1001")));
+            var segment = new AcoSDK.Segment();
+            var category = new AcoSDK.Category();
+            var categoryItem = new AcoSDK.CategoryItem();
+            var productItem = new AcoSDK.ProductItem();
             
             // Sets the key so that FindKey/NextKey walk the variant rows for this product.
             productItem.Key_PIProductCP = productAcomba.CardPos;
@@ -328,7 +328,7 @@ namespace AcombaService.Model.Products
             // as having no exception.
             if (productAcomba.PrProductTaxException != 0 && productAcomba.PrTaxExceptionCP != 0)
             {
-                var taxException007 = (AcoSDK.TaxException)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("0000007E-0000-000F-1000-000AC0BA1001")));
+                var taxException007 = new AcoSDK.TaxException();
                 int status = taxException007.GetCard(productAcomba.PrTaxExceptionCP);
 				if (status == 0)
 				{

@@ -20,7 +20,7 @@ namespace AcombaService.Model.Products
         /// </summary>
         public static List<RelatedProduct> GetByProductNumber(string number, string language)
         {
-            var components = (Components)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000000CA-0000-000F-1000-000AC0BA1001")));
+            var components = new Components();
 
             components.Key_CoMasterProductNumber = number;
 

@@ -25,7 +25,7 @@ namespace AcombaService.Model.Taxes
             int status = 0;
             var tax = new Tax();
 
-            var tax029 = (Tax029)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000003D1-0000-000F-1000-000AC0BA1029")));
+            var tax029 = new Tax029();
             status = tax029.GetCard(taxGroup[idx]);
             if (status == AcombaStatus.SUCCESS)
             {
@@ -53,7 +53,7 @@ namespace AcombaService.Model.Taxes
             int status = 0;
             var tax = new Tax();
 
-            var tax029 = (Tax029)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("000003D1-0000-000F-1000-000AC0BA1029")));
+            var tax029 = new Tax029();
             status = tax029.GetCard(taxException[idx]);
             if (status == AcombaStatus.SUCCESS)
             {

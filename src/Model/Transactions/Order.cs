@@ -150,12 +150,12 @@ namespace AcombaService.Model.Transactions
                 // class; the list holds either type, and IsTaxable must cast it the same way.
                 if(SDKWrapper.Instance.GetSDKVersion() < 29)
                 {
-                    o = (AcoSDK.Tax)Activator.CreateInstance(System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new Guid("0000007A-0000-000F-1000-000AC0BA1001")));
+                    o = new AcoSDK.Tax();
                     status = ((AcoSDK.Tax)o).GetCard(taxGroup[i]);
                 }
                 else
                 {
-                    o = (AcoSDK.Tax029)Activator.CreateInstance(System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new Guid("000003D1-0000-000F-1000-000AC0BA1029")));
+                    o = new AcoSDK.Tax029();
                     status = ((AcoSDK.Tax029)o).GetCard(taxGroup[i]);
                 }
                 if(status != AcombaStatus.SUCCESS) throw new Exception(SDKWrapper.Instance.GetErrorMessage(status));
@@ -218,14 +218,14 @@ namespace AcombaService.Model.Transactions
             double rate = 0;
             if(SDKWrapper.Instance.GetSDKVersion() < 29)
             {
-                AcoSDK.Tax tax = (AcoSDK.Tax)Activator.CreateInstance(System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new Guid("0000007A-0000-000F-1000-000AC0BA1001")));
+                AcoSDK.Tax tax = new AcoSDK.Tax();
                 int status = tax.GetCard(taxCp);
                 if(status != AcombaStatus.SUCCESS) throw new Exception(SDKWrapper.Instance.GetErrorMessage(status));
                 rate = tax[taxRateLine] / 10000.0;
             }
             else
             {
-                AcoSDK.Tax029 tax = (AcoSDK.Tax029)Activator.CreateInstance(System.Runtime.InteropServices.Marshal.GetTypeFromCLSID(new Guid("000003D1-0000-000F-1000-000AC0BA1029")));
+                AcoSDK.Tax029 tax = new AcoSDK.Tax029();
                 int status = tax.GetCard(taxCp);
                 if(status != AcombaStatus.SUCCESS) throw new Exception(SDKWrapper.Instance.GetErrorMessage(status));
                 rate = tax[taxRateLine] / 100.0;

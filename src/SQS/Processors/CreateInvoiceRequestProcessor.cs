@@ -1,11 +1,12 @@
 using AcoSDK;
 using AcombaService.Exceptions;
-using AcombaService.Model.Credits;
 using AcombaService.Model.Transactions;
 using AcombaService.Requests;
 using AcombaService.Responses;
 using Utilities.SQS.Requests;
 using Utilities;
+using SaveTransactionRequest = AcombaService.Requests.SaveTransactionRequest;
+using SaveTransactionResponse = AcombaService.Responses.SaveTransactionResponse;
 
 namespace AcombaService.SQS.Processors
 {

@@ -9,6 +9,10 @@ using AcoSDK;
 using AcombaService.Requests;
 using AcombaService.Responses;
 using Utilities;
+using SaveOrderRequest = AcombaService.Requests.SaveOrderRequest;
+using SaveOrderResponse = AcombaService.Responses.SaveOrderResponse;
+using SaveTransactionRequest = AcombaService.Requests.SaveTransactionRequest;
+using SaveTransactionResponse = AcombaService.Responses.SaveTransactionResponse;
 
 namespace AcombaService.SQS.Processors
 {

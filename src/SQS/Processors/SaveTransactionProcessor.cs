@@ -16,8 +16,11 @@ using System.Collections.Generic;
 using Utilities;
 using Utilities.Http;
 using Utilities.SQS;
+using Config = AcombaService.Configuration.Config;
 using Tax = AcombaService.Model.Taxes.Tax;
 using Task = System.Threading.Tasks.Task;
+using SaveTransactionRequest = AcombaService.Requests.SaveTransactionRequest;
+using SaveTransactionResponse = AcombaService.Responses.SaveTransactionResponse;
 
 namespace AcombaService.SQS.Processors
 {
@@ -475,6 +478,54 @@ namespace AcombaService.SQS.Processors
                 customer = ClientDAO.Instance.GetAcombaCustomerByNumber(client?.Number);
             }
             return customer;
+        }
+
+        /// <summary>
+        /// Puts the customer on the transaction: the request's billing address and phones (the
+        /// customer's own where the request has none), its shipping information and sales rep, and
+        /// the customer's receivable, term, territory, project and invoiced-to customer.
+        /// </summary>
+        private void SetCustomer(SaveTransactionRequest request, ITransaction transaction, Customer customer)
+        {
+            Client client = request.Transaction.Client;
+            transaction.InCustomerSupplierCP = customer.CardPos;
+            transaction.InCustomerSupplierNumber = customer.CuNumber;
+            if (request.UseInvoicedTo)
+                transaction.InInvoicedToCP = customer.CuInvoicedToCP;
+            transaction.InReceivableOffset = customer.CuReceivable;
+            transaction.InTerritoryCP = customer.CuTerritoryCP;
+            transaction.InProjectCP = customer.CuProjectCP;
+            transaction.InSalesRepCP = request.Transaction.SalesRep?.Cp ?? 0;
+
+            CustomerTerm term = (CustomerTerm)PaymentTermDAO.Instance.GetAcombaEntityByCp(customer.CuTermCP);
+            if (term != null)
+            {
+                transaction.InTermDescription = term.CTDescription;
+                if (transaction is Transaction027) ((Transaction027)transaction).InTermNumber = term.CTNumber;
+            }
+
+            transaction.InAddress = client.Address ?? customer.CuAddress;
+            transaction.InCity = client.City ?? customer.CuCity;
+            transaction.InPostalCode = client.PostalCode ?? customer.CuPostalCode;
+            transaction.InISOCountryCode = client.IsoCountry ?? customer.CuISOCountryCode;
+            transaction[PhoneType.Ph_Number] = client.PhoneMain ?? customer.get_CuPhoneNumber(PhoneType.Ph_Number);
+            transaction[PhoneType.Ph_Fax] = client.Fax ?? customer.get_CuPhoneNumber(PhoneType.Ph_Fax);
+
+            ShippingInfo shipping = request.Transaction.ShippingInfo;
+            if (shipping == null)
+                return;
+            transaction.InShipName = shipping.Name;
+            transaction.InShipCareOf = shipping.CareOf;
+            transaction.InShipAddress = shipping.Address;
+            transaction.InShipCity = shipping.City;
+            transaction.InShipPostalCode = shipping.PostalCode;
+            transaction.InShipISOCountryCode = shipping.IsoCountry;
+            transaction.InShipPhoneNumber[PhoneType.Ph_Number] = shipping.PhoneMain;
+            transaction.InShipPhoneExtention[PhoneType.Ph_Number] = shipping.PhoneMainExt;
+            transaction.InShipPhoneDescription[PhoneType.Ph_Number] = shipping.PhoneMainDesc;
+            transaction.InShipPhoneNumber[PhoneType.Ph_Fax] = shipping.Fax;
+            transaction.InShipPhoneExtention[PhoneType.Ph_Fax] = shipping.FaxExt;
+            transaction.InShipPhoneDescription[PhoneType.Ph_Fax] = shipping.FaxDesc;
         }
 
         /// <summary>
