@@ -1,0 +1,9 @@
+namespace Utilities
+{
+    public enum MessageType
+    {
+        ERROR,
+        WARNING,
+        INFO
+    }
+}

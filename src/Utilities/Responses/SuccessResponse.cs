@@ -1,0 +1,6 @@
+namespace Utilities.Responses
+{
+    public class SuccessResponse : BaseResponse
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Utilities.SQS.Requests
+{
+    public enum SyncMode
+    {
+        FULL,
+        INCREMENTAL
+    }
+}

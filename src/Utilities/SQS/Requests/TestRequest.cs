@@ -1,0 +1,6 @@
+namespace Utilities.SQS.Requests
+{
+    public class TestRequest : BaseRequest
+    {
+    }
+}

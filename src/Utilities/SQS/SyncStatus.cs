@@ -1,0 +1,9 @@
+namespace Utilities.SQS
+{
+    public enum SyncStatus
+    {
+        READY,
+        ERROR,
+        COMPLETED
+    }
+}
