@@ -14,6 +14,7 @@ for _ in $(seq 50); do
   curl -s "$AWS_ENDPOINT_URL" >/dev/null && grep -q listening "$LOGS/server.log" && break
   sleep 0.2
 done
+kill -0 $MOTO_PID $SERVER_PID || { echo "moto_server or the command-server stand-in did not start (ports $MOTO_PORT, $SERVER_PORT in use?)"; cat "$LOGS"/*.log; exit 1; }
 
 # Writes the sample config, filled in for this checkout, into the folder given.
 write_config() {
