@@ -55,12 +55,9 @@ class Handler(BaseHTTPRequestHandler):
             return
         url = urlsplit(self.path)
         if url.path == "/QueueUrl":
-            try:
-                with LOCK:
-                    if QUEUE_URL is None:
-                        QUEUE_URL = boto3.client("sqs").create_queue(QueueName=ARGS.queue)["QueueUrl"]
-            except Exception as e:  # e.g. no moto_server running
-                return self.reply(502, f"cannot create queue: {e}".encode(), "text/plain")
+            with LOCK:
+                if QUEUE_URL is None:
+                    QUEUE_URL = boto3.client("sqs").create_queue(QueueName=ARGS.queue)["QueueUrl"]
             self.reply(200, QUEUE_URL.encode(), "text/plain")
         elif url.path == "/posted":
             prefix = parse_qs(url.query).get("path", [""])[0]
@@ -83,12 +80,6 @@ class Handler(BaseHTTPRequestHandler):
             POSTED.append({"path": urlsplit(self.path).path, "body": body, "headers": headers})
         self.reply(200, b"{}")
 
-    def do_other(self):
-        if self.authorized():
-            self.reply(404, b"not found", "text/plain")
-
-    do_PUT = do_DELETE = do_PATCH = do_other
-
 
 def main():
     global ARGS
@@ -100,10 +91,7 @@ def main():
     ARGS = parser.parse_args()
     server = ThreadingHTTPServer(("127.0.0.1", ARGS.port), Handler)
     print(f"listening on http://127.0.0.1:{ARGS.port}", flush=True)
-    try:
-        server.serve_forever()
-    except KeyboardInterrupt:
-        pass
+    server.serve_forever()
 
 
 if __name__ == "__main__":
