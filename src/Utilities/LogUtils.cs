@@ -31,15 +31,13 @@ namespace Utilities
             public Assembly Assembly { get; set; }
         }
 
-        private static Hierarchy hierarchy;
-
         /// <summary>
         /// Root logger at INFO, writing to the console and to {name}.log in the config folder
         /// (the current folder when there is none).
         /// </summary>
         public static void InitializeLog4net(LogContext context)
         {
-            hierarchy = (Hierarchy)LogManager.GetRepository(context.Assembly);
+            var hierarchy = (Hierarchy)LogManager.GetRepository(context.Assembly);
 
             var layout = new PatternLayout("%date [%thread] %-5level %logger - %message%newline");
             layout.ActivateOptions();
@@ -71,9 +69,9 @@ namespace Utilities
 
         public static void SetLogLevelDebug(bool debug)
         {
-            var h = hierarchy ?? (Hierarchy)LogManager.GetRepository(typeof(LogUtils).Assembly);
-            h.Root.Level = debug ? Level.Debug : Level.Info;
-            h.RaiseConfigurationChanged(EventArgs.Empty);
+            var hierarchy = (Hierarchy)LogManager.GetRepository(Assembly.GetCallingAssembly());
+            hierarchy.Root.Level = debug ? Level.Debug : Level.Info;
+            hierarchy.RaiseConfigurationChanged(EventArgs.Empty);
         }
     }
 }

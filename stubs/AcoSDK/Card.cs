@@ -169,13 +169,16 @@ namespace AcoSDK
             return Convert.ToDouble(a).CompareTo(Convert.ToDouble(b));
         }
 
+        private static object Value(Dictionary<string, object> record, string field)
+        {
+            return record.TryGetValue(field, out var value) ? value : null;
+        }
+
         private int CompareKeys(Dictionary<string, object> a, Dictionary<string, object> b)
         {
             foreach (var field in keyFields)
             {
-                a.TryGetValue(field, out var x);
-                b.TryGetValue(field, out var y);
-                int c = Compare(x, y);
+                int c = Compare(Value(a, field), Value(b, field));
                 if (c != 0) return c;
             }
             return 0;
@@ -186,9 +189,7 @@ namespace AcoSDK
         /// </summary>
         private List<int> KeyOrder()
         {
-            var rows = Store.Table(table).ToList();
-            rows.Sort((a, b) => CompareKeys(a.Value, b.Value) != 0 ? CompareKeys(a.Value, b.Value) : a.Key.CompareTo(b.Key));
-            return rows.Select(r => r.Key).ToList();
+            return Store.Table(table).OrderBy(r => r.Value, Comparer<Dictionary<string, object>>.Create(CompareKeys)).ThenBy(r => r.Key).Select(r => r.Key).ToList();
         }
 
         private int Load(int cp)
@@ -257,7 +258,7 @@ namespace AcoSDK
 
         public int NextKey(int key, bool exact)
         {
-            return Move(order => order.IndexOf(CardPos) < 0 ? -1 : order.IndexOf(CardPos) + 1);
+            return Move(order => order.Contains(CardPos) ? order.IndexOf(CardPos) + 1 : -1);
         }
 
         public int PrevKey(int key, bool exact)
@@ -288,8 +289,8 @@ namespace AcoSDK
                 long max = 0;
                 foreach (var other in Store.Table(table).Values)
                 {
-                    if (keyFields.Where(f => f != numberField).All(f => Compare(other.ContainsKey(f) ? other[f] : null, record.ContainsKey(f) ? record[f] : null) == 0)
-                        && other.TryGetValue(numberField, out var number) && long.TryParse(Convert.ToString(number, CultureInfo.InvariantCulture), out var n))
+                    if (keyFields.Where(f => f != numberField).All(f => Compare(Value(other, f), Value(record, f)) == 0)
+                        && long.TryParse(Convert.ToString(Value(other, numberField), CultureInfo.InvariantCulture), out var n))
                         max = Math.Max(max, n);
                 }
                 record[numberField] = (max + 1).ToString(CultureInfo.InvariantCulture);
@@ -304,11 +305,11 @@ namespace AcoSDK
         {
             lock (Store.Lock)
             {
-                if (numberField != null && string.IsNullOrWhiteSpace(Convert.ToString(record.ContainsKey(numberField) ? record[numberField] : null)))
+                if (numberField != null && string.IsNullOrWhiteSpace(Convert.ToString(Value(record, numberField))))
                     ReserveCardNumber();
                 var rows = Store.Table(table);
                 int cp = rows.Count == 0 ? 1 : rows.Keys.Max() + 1;
-                record[prefix + "Unique"] = (long)rows.Values.Select(r => r.ContainsKey(prefix + "Unique") ? Convert.ToInt32(r[prefix + "Unique"]) : 0).DefaultIfEmpty(0).Max() + 1;
+                record[prefix + "Unique"] = rows.Values.Select(r => Convert.ToInt64(Value(r, prefix + "Unique"))).DefaultIfEmpty(0).Max() + 1;
                 CardPos = cp;
                 return Write(cp);
             }

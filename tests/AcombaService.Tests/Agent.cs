@@ -28,10 +28,10 @@ namespace AcombaService.Tests
             new Thread(Service.Start) { IsBackground = true }.Start();
             // The config is posted once the queue is purged, right before polling starts.
             Until(() => Posted("/Config").Count > 0);
-            QueueUrl = Server("GET", "/QueueUrl");
+            QueueUrl = Server("/QueueUrl");
         }
 
-        public static string Server(string method, string path)
+        public static string Server(string path)
         {
             using (var web = new WebClient())
             {
@@ -45,7 +45,7 @@ namespace AcombaService.Tests
         /// </summary>
         public static List<JToken> Posted(string path)
         {
-            return JArray.Parse(Server("GET", "/posted?path=" + path)).Select(p => p["body"]).ToList();
+            return JArray.Parse(Server("/posted?path=" + path)).Select(p => p["body"]).ToList();
         }
 
         public static void Until(Func<bool> done)

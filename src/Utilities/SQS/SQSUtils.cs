@@ -15,10 +15,6 @@ namespace Utilities.SQS
         /// </summary>
         public static void CopyExtraAttributes(Dictionary<string, MessageAttributeValue> messageAttributes, Dictionary<string, string> extra)
         {
-            if (extra == null)
-            {
-                return;
-            }
             foreach (var pair in extra)
             {
                 messageAttributes[pair.Key] = new MessageAttributeValue { DataType = "String", StringValue = pair.Value };
