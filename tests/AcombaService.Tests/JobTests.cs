@@ -138,6 +138,16 @@ namespace AcombaService.Tests
         }
 
         [Fact]
+        public void SaveOrderWithCreateInvoiceTurnsANewOrderIntoAnInvoice()
+        {
+            var answer = SaveOrder(new { Client = new { Cp = 2 }, TaxGroup = new { Cp = 1 }, Items = Widgets(2) }, createInvoice: true);
+            var invoice = Agent.Card((int)answer["InvoiceCP"]);
+            Assert.Equal((string)answer["InvoiceNumber"], invoice.InInvoiceNumber);
+            Assert.Equal(AcoSDK.InvoicingType.ITp_Invoice, invoice.InInvoiceType);
+            Assert.Equal((string)answer["Number"], invoice.InAssociatedOrder);
+        }
+
+        [Fact]
         public void ImportOrdersByNumbersAnswersEachNumber()
         {
             // Twelve numbers go out as a batch of ten, then two.

@@ -53,11 +53,11 @@ namespace AcombaService.SQS.Processors
             {
 
                 // The reserved order card is freed in the finally block on every path.
-                var ret = _order.ReserveCard(request.Transaction.Cp);
+                var ret = _order.ReserveCard(response.Cp);
                 if (ret == AcombaStatus.NOT_FOUND)
-                    throw new Exception(string.Format("Cannot find order: {0}", request.Transaction.Number));
+                    throw new Exception(string.Format("Cannot find order: {0}", response.Number));
                 else if (ret != AcombaStatus.SUCCESS)
-                    throw new Exception(string.Format("Error reading order #{0} : {1}", request.Transaction.Number, SDKWrapper.Instance.GetErrorMessage(ret)));
+                    throw new Exception(string.Format("Error reading order #{0} : {1}", response.Number, SDKWrapper.Instance.GetErrorMessage(ret)));
 
                 _customer = (Customer)ClientDAO.Instance.GetAcombaEntityByCp(_order.InCustomerSupplierCP);
 
@@ -68,7 +68,7 @@ namespace AcombaService.SQS.Processors
                 this.ProcessItemList(_invoice, _order, _customer);
                 _invoice.InCurrentDay = 1;
                 
-                ret = _invoice.OrderToInvoice(request.Transaction.Cp);
+                ret = _invoice.OrderToInvoice(response.Cp);
                 if (ret != AcombaStatus.SUCCESS)
                     throw new Exception(SDKWrapper.Instance.GetErrorMessage(ret));
 
