@@ -148,11 +148,17 @@ namespace AcombaService.Configuration
             LOG.Info(string.Format("Write config to ${0}", filepath));
             string decryptedPwd = Acomba.Password;
             // Encrypted only for serialization, then restored, so the object keeps the plain
-            // password after saving.
+            // password after saving, even when the write fails.
             Acomba.Password = EncryptionUtils.Encrypt(decryptedPwd);
-            string xml = XmlUtils.ToXml(this);
-            FileUtils.WriteInFile(filepath, xml);
-            Acomba.Password = decryptedPwd;
+            try
+            {
+                string xml = XmlUtils.ToXml(this);
+                FileUtils.WriteInFile(filepath, xml);
+            }
+            finally
+            {
+                Acomba.Password = decryptedPwd;
+            }
         }
 
 

@@ -23,13 +23,12 @@ namespace AcombaService.SDK
         }
 
         private static readonly log4net.ILog LOG = log4net.LogManager.GetLogger(typeof(SDKWrapper));
-        private static SDKWrapper instance = null;
+        private static SDKWrapper instance = new SDKWrapper();
         public static SDKWrapper Instance
         {
             get
             {
-                // The check and assignment are unsynchronized, so concurrent first calls can each
-                // create an instance.
+                // Created with the type, so concurrent first calls share one instance.
                 if (instance == null)
                 {
                     instance = new SDKWrapper();
@@ -42,7 +41,7 @@ namespace AcombaService.SDK
         private int inProgressOperations = 0;
         /// <summary>
         /// Logs in once to validate the settings, then logs out; only config errors are logged,
-        /// other exceptions propagate and skip the Logout.
+        /// other exceptions propagate. A failed Login is not followed by a Logout.
         /// </summary>
         public void InitializeSDK(Configuration.Config config)
         {
@@ -50,12 +49,12 @@ namespace AcombaService.SDK
             try
             {
                 Login(config);
+                Logout();
             }
             catch (Exceptions.AcombaConfigException e)
             {
                 LOG.Error(String.Format("Problem with Acomba Config {0}", e.Detail));
             }
-            Logout();
         }
 
         public string GetVersion()
@@ -76,16 +75,19 @@ namespace AcombaService.SDK
 
         private void Login(Configuration.Config config)
         {
-            // A positive count means an earlier Login completed, so a nested caller only bumps the
-            // count and reuses the open company instead of reopening it.
-            if (Volatile.Read(ref inProgressOperations) > 0)
-            {
-                // We Logged in successfully before, don't logout until all processes are completed
-                Interlocked.Increment(ref inProgressOperations);
-                return;
-            }
             lock (this)
             {
+                // A positive count means an earlier Login completed, so a nested caller only bumps
+                // the count and reuses the open company instead of reopening it. Checked under the
+                // lock, so a Logout cannot close the company in between.
+                if (Volatile.Read(ref inProgressOperations) > 0)
+                {
+                    // We Logged in successfully before, don't logout until all processes are completed
+                    Interlocked.Increment(ref inProgressOperations);
+                    return;
+                }
+                // A Login that failed after opening its company left it open.
+                acomba?.CloseCompany();
                 acomba = new AcombaX();
 
                 AcoSDKX SDK = new AcoSDKX();
@@ -115,9 +117,8 @@ namespace AcombaService.SDK
                 int company = acomba.CompanyExists(config.Acomba.DataPath);
                 if (company == 0)
                 {
-                    // CompanyExists returns no error code, so this message is built from the Start
-                    // result, which is zero at this point.
-                    throw new Exceptions.AcombaConfigException("invalidDataPath", config.Acomba.DataPath, GetErrorMessage(val_));
+                    // CompanyExists returns no error code, so there is no message to add.
+                    throw new Exceptions.AcombaConfigException("invalidDataPath", config.Acomba.DataPath, null);
                 }
 
                 val_ = acomba.OpenCompany(config.InstallationPath, config.Acomba.DataPath);
@@ -150,7 +151,7 @@ namespace AcombaService.SDK
                 }
 
                 // The count is raised only after every step succeeds; any throw above leaves it
-                // unchanged while the COM objects stay assigned.
+                // unchanged while the COM objects stay assigned until the next Login.
                 Interlocked.Increment(ref inProgressOperations);
             }
         }
@@ -158,8 +159,7 @@ namespace AcombaService.SDK
         {
             lock (this)
             {
-                // Every Logout decrements, even one whose Login threw before reaching the
-                // increment, so a failed Login followed by Logout can drive the count below zero.
+                // Every Logout decrements, so callers log out only after a Login that succeeded.
                 Interlocked.Decrement(ref inProgressOperations);
                 if (Volatile.Read(ref inProgressOperations) > 0)
                 {
@@ -197,9 +197,16 @@ namespace AcombaService.SDK
         public object ExecuteInAcombaSession(AcombaSessionTemplateCallback callback, Dictionary<string, object> data = null)
         {
             Login(config);
-            // A callback exception skips Logout, leaving the count raised and the company open.
-            var data_ = callback?.DoInAcomba(data);
-            Logout();
+            object data_;
+            // Logout runs even when the callback throws, so the count drops and the company closes.
+            try
+            {
+                data_ = callback?.DoInAcomba(data);
+            }
+            finally
+            {
+                Logout();
+            }
             return data_;
         }
 

@@ -103,6 +103,23 @@ namespace AcombaService.Tests
         }
 
         [Fact]
+        public void ASyncThatFailsInItsSessionStillEndsItSoTheNextTestChecksThePassword()
+        {
+            agent.Send("SyncRequest", new { EntityName = "Territory", Lang = "en", JobStatusId = 4343 }, agent.QueueUrl + "-gone");
+            Agent.Until(() => Agent.Posted("/JobStatus/4343").Count > 0);
+            agent.Service.Config.Acomba.Password = "wrong";
+            try
+            {
+                agent.Answer(agent.Send("TestRequest", new { JobStatusId = 4344 }), out string status);
+                Assert.Equal("ERROR", status);
+            }
+            finally
+            {
+                agent.Service.Config.Acomba.Password = "secret";
+            }
+        }
+
+        [Fact]
         public void AnIncrementalSyncSendsOnlyWhatChangedSinceTheLastSync()
         {
             var queue = agent.Send("SyncRequest", new { EntityName = "Client", Lang = "en", Mode = "INCREMENTAL", LastSync = "2026-03-01T00:00:00" });
