@@ -63,7 +63,7 @@ namespace AcombaService.DAO
 
         /// <summary>
         /// Returns the lowest free number from 1 upward; with 1, 2 and 4 in use it returns 3. Any
-        /// status but not found counts as taken.
+        /// status but found or not found throws.
         /// </summary>
         public int GetNextDiscountNumber()
         {
@@ -72,11 +72,14 @@ namespace AcombaService.DAO
             {
                 Discount d = new Discount();
                 d.PKey_DiNumber = next;
-                if (d.FindKey(1, false) == AcombaStatus.NOT_FOUND)
+                int status = d.FindKey(1, false);
+                if (status == AcombaStatus.NOT_FOUND)
                 {
                     LOG.Info(string.Format("Next discount number: ${0}", next));
                     return next;
                 }
+                if (status != AcombaStatus.SUCCESS)
+                    throw new Exception(SDKWrapper.Instance.GetErrorMessage(status));
                 next++;
             }
         }

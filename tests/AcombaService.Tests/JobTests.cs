@@ -35,6 +35,8 @@ namespace AcombaService.Tests
         [InlineData("PaymentTerm", "Label", "Net 30")]
         [InlineData("ProductGroup", "Label", "Hardware")]
         [InlineData("Product", "ProductItems[?(@.Code == 'SHIRT-BLUE')].Price", "17.5")]
+        [InlineData("Product", "ProductItems[?(@.Code == 'SHIRT-RED-L')].LabelES", "Camisa COLOR: RED SIZE: L")]
+        [InlineData("Product", "RelatedProducts[?(@.Product.Code == 'WIDGET')].Quantity", "4")]
         [InlineData("Project", "Number", "A/B")]
         [InlineData("SalesRep", "Label", "Sam Seller")]
         [InlineData("TaxException", "Taxes[0].Rate", "0.049875")]

@@ -162,9 +162,8 @@ namespace AcombaService.Model.Clients
                 {
                     var discount = GetAcoDiscountByNumber(acombaCustomer.CuDiscountNumber);
                     // The stored value is scaled by 10000, so a stored 1250 becomes 0.125f. A
-                    // discount number that is not found returns null, and indexing it then throws,
-                    // which goes to the catch block.
-                    client.Rebate = ((float)discount[0]) / 10000.0f;
+                    // discount number that is not found leaves the rebate at 0.
+                    client.Rebate = discount != null ? ((float)discount[0]) / 10000.0f : 0;
                 }
 
                 // The billing customer is mapped by calling this method recursively. Its card is

@@ -163,7 +163,7 @@ namespace AcombaService.Model.Products
             if (acombaProduct.PrSegmentCP > 0)
             {
                 var productSegment = (AcoSDK.Segment)SegmentDAO.Instance.GetAcombaEntityByCp(acombaProduct.PrSegmentCP);
-                product.Segment = EntityRef.CreateRef(productSegment.CardPos, productSegment.SeUnique);
+                product.Segment = productSegment != null ? EntityRef.CreateRef(productSegment.CardPos, productSegment.SeUnique) : null;
                 product.SegmentNumber = acombaProduct.PRSegmentNumber;
             }
 
@@ -175,7 +175,7 @@ namespace AcombaService.Model.Products
                 if (psCp == 0) break;
               
                 var supplier = (AcoSDK.ProductSupplier)ProductSupplierDAO.Instance.GetAcombaEntityByCp(psCp);
-                EntityRef ref_ = EntityRef.CreateRef(supplier.CardPos, supplier.PSUnique);
+                EntityRef ref_ = supplier != null ? EntityRef.CreateRef(supplier.CardPos, supplier.PSUnique) : null;
 
                 if (ref_ == null) break;
 
@@ -232,8 +232,9 @@ namespace AcombaService.Model.Products
         }
 
         /// <summary>
-        /// Builds one Product per variant row of this product across every category of its segment.
-        /// Each variant is a fresh copy of the parent, with the variant's codes appended.
+        /// Builds one Product per variant row of this product; slot j of a row holds an item of the
+        /// segment's category j. Each variant is a fresh copy of the parent, with the variant's
+        /// codes appended.
         /// </summary>
         private static List<Product> GetProductItems(AcoSDK.Product productAcomba, string language, bool includeRelatedProduct)
         {
@@ -251,11 +252,10 @@ namespace AcombaService.Model.Products
             
             segment.GetCard(productAcomba.PrSegmentCP);
 
-            for (int i = 1; i <= segment.SeCategoryCount; i++)
+            // The key search runs once for all categories; a segment without categories has no
+            // variants.
+            if (segment.SeCategoryCount > 0)
             {
-                category.GetCard(segment[i]);
-                // The same key search runs once per category, so a product in a segment with
-                // several categories can yield duplicate variants.
                 if (productItem.FindKey(1, true) == 0)
                 {
                     do
@@ -274,6 +274,7 @@ namespace AcombaService.Model.Products
                                 if (productItem[j] != 0)
                                 {
                                     categoryItem.GetCard(productItem[j]);
+                                    category.GetCard(segment[j]);
                                     prod.Code = prod.Code + "-" + categoryItem.CINumber;
                                     // Each filled slot overwrites this, so the last filled slot
                                     // wins.

@@ -33,9 +33,9 @@ namespace AcombaService.Model.Products
                 {
                     var relProduct = new RelatedProduct();
                     relProduct.Quantity = components[i];
-                    // Children are built with includeRelatedProduct false, so their
-                    // RelatedProducts are always null and the nested multiply below never runs.
-                    relProduct.Product = Product.CreateFromAcomba(ProductDAO.Instance.GetAcoProductByNumber(components.get_CoChildProductNumber(i)),language, false);
+                    // Children are built with their own components, already flattened, so the
+                    // multiply below reaches every level.
+                    relProduct.Product = Product.CreateFromAcomba(ProductDAO.Instance.GetAcoProductByNumber(components.get_CoChildProductNumber(i)),language, true);
 
                     // Children that can't be resolved are skipped; the index still moves on so the
                     // loop can end.
