@@ -99,8 +99,10 @@ namespace AcombaService.SQS
 			{
 				// SQS accepts at most ten entries per batch call; any AmazonSQSException here
 				// resends every entity one at a time, so a partly delivered batch can produce
-				// duplicates.
-				client.SendMessageBatch(queueUrl, messages);
+				// duplicates. Entries refused without an exception are resent one at a time.
+				var result = client.SendMessageBatch(queueUrl, messages);
+				foreach (var failed in result.Failed)
+					SendEntity(queueUrl, entities[messages.FindIndex(m => m.Id == failed.Id)]);
 			}
 			catch (Amazon.SQS.AmazonSQSException e)
 			{

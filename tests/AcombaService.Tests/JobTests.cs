@@ -120,6 +120,9 @@ namespace AcombaService.Tests
             var order = ImportOrder((string)saved["Number"]);
             Assert.Equal("changed", (string)order["Description"]);
             Assert.Equal(6, (double)order["Items"].Single()["Quantity"]);
+            var byNumber = SaveOrder(new { Number = (string)saved["Number"], Client = new { Cp = 3 }, Items = Widgets(7) });
+            Assert.Equal((int)saved["Cp"], (int)byNumber["Cp"]);
+            Assert.Equal(7, (double)ImportOrder((string)saved["Number"])["Items"].Single()["Quantity"]);
         }
 
         [Fact]

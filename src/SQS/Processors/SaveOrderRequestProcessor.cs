@@ -92,7 +92,7 @@ namespace AcombaService.SQS.Processors
         protected override int Save(ITransaction transaction, SaveTransactionRequest request)
         {
             // An order counts as new only when it has no Cp and a blank number. Anything else
-            // modifies the order at the request's Cp.
+            // modifies the order GetTransaction found by number and reserved.
             var isNew = request.Transaction.Cp == 0 && string.IsNullOrWhiteSpace(request.Transaction.Number);
 
             transaction.PKey_InInvoiceType = (int)transaction.InInvoiceType;
@@ -108,7 +108,7 @@ namespace AcombaService.SQS.Processors
             }
 
             transaction.InInvoiceNumber = transaction.PKey_InInvoiceNumber;
-            return isNew ? transaction.AddCard() : transaction.ModifyOrder(request.Transaction.Cp, true);
+            return isNew ? transaction.AddCard() : transaction.ModifyOrder(transaction.CardPos, true);
         }
 
         protected override ITransaction GetTransaction(SaveTransactionRequest saveTransactionRequest)

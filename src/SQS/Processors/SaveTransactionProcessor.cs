@@ -105,14 +105,13 @@ namespace AcombaService.SQS.Processors
         /// <param name="body"> request message in json format</param>
         public override void Execute(String body)
         {
-            // Fire and forget: Execute returns before the save runs, and any exception thrown
-            // inside the delegate stays on the task and is never observed here.
-            Task.Factory.StartNew(InnerExecute(body));
+            // Runs on the message's own thread, so an exception thrown inside the delegate reaches
+            // the caller, which logs it and answers with the error.
+            InnerExecute(body)();
         }
 
         /// <summary>
-        /// Returns the work as a delegate so Execute can hand it to a task; nothing runs until the
-        /// task starts.
+        /// Returns the work as a delegate; nothing runs until Execute calls it.
         /// </summary>
         private System.Action InnerExecute(String body)
         {
@@ -258,6 +257,7 @@ namespace AcombaService.SQS.Processors
             // Declared outside the try so the finally block can free it even if creating the
             // transaction fails.
             ITransaction transaction = null;
+            Customer clientClient = null;
             try
             {
                 #region Transaction handling
@@ -284,7 +284,7 @@ namespace AcombaService.SQS.Processors
                 }
 
                 // getting client
-                Customer clientClient = GetCustomer(request.Transaction.Client);
+                clientClient = GetCustomer(request.Transaction.Client);
                 // A customer that is not found by CP or by number is created from the request
                 // data.
                 if (clientClient == null)
@@ -379,11 +379,8 @@ namespace AcombaService.SQS.Processors
                 // CardPos is the position of the saved transaction, which the caller can use as
                 // its Cp later.
                 response.Cp = transaction.CardPos;
-                // The client is built from the card before FreeCard releases it.
+                // The client is built from the card before FreeCard releases it in the finally block.
                 response.Client = Client.CreateFromAcomba(clientClient, request.Lang);
-
-                // Freed only on success; on an exception clientClient is not freed here.
-                clientClient.FreeCard();
 
                 // Copies the caller's IDs back onto the response, because the Acomba client does
                 // not carry them. Each ID is 0 when the request had none.
@@ -423,6 +420,8 @@ namespace AcombaService.SQS.Processors
                 // FreeCardNumber is always called, while FreeCard above runs only when the request
                 // carried a positive Cp.
                 transaction?.FreeCardNumber();
+                // The customer card is freed on success and on failure alike.
+                clientClient?.FreeCard();
             }
             // The session callback's return value is not used by this processor.
             return null;
@@ -538,6 +537,9 @@ namespace AcombaService.SQS.Processors
             // The default product group is checked at most once per transaction, on the first line
             // with no product that needs it.
             Boolean defaultProductGroupSet = false;
+            // A retried save gets the same request back, still holding the transport item that the
+            // first attempt appended; it is taken off so it is neither a line nor added twice.
+            request.Transaction.Items.RemoveAll(i => i.Label == "____TRANSPORT____");
             // Only the caller's items are iterated here; the transport item is appended after the
             // loop, so it gets no line of its own.
             foreach (TransactionItem item in request.Transaction.Items)
