@@ -23,16 +23,12 @@ namespace AcombaService.SDK
         }
 
         private static readonly log4net.ILog LOG = log4net.LogManager.GetLogger(typeof(SDKWrapper));
-        private static SDKWrapper instance = new SDKWrapper();
+        // Created with the type, so concurrent first calls share one instance.
+        private static readonly SDKWrapper instance = new SDKWrapper();
         public static SDKWrapper Instance
         {
             get
             {
-                // Created with the type, so concurrent first calls share one instance.
-                if (instance == null)
-                {
-                    instance = new SDKWrapper();
-                }
                 return instance;
             }
         }
@@ -197,17 +193,15 @@ namespace AcombaService.SDK
         public object ExecuteInAcombaSession(AcombaSessionTemplateCallback callback, Dictionary<string, object> data = null)
         {
             Login(config);
-            object data_;
             // Logout runs even when the callback throws, so the count drops and the company closes.
             try
             {
-                data_ = callback?.DoInAcomba(data);
+                return callback?.DoInAcomba(data);
             }
             finally
             {
                 Logout();
             }
-            return data_;
         }
 
         /// <summary>

@@ -48,11 +48,11 @@ namespace AcombaService.Model.Products
 
                     if (relProduct.Product.RelatedProducts != null && relProduct.Product.RelatedProducts.Count > 0)
                     {
-                        for (int j = 0; j < relProduct.Product.RelatedProducts.Count; j++)
+                        // Scaled copies, so the child's own list keeps its per-child quantities.
+                        foreach (var part in relProduct.Product.RelatedProducts)
                         {
-                            relProduct.Product.RelatedProducts[j].Quantity = relProduct.Product.RelatedProducts[j].Quantity * relProduct.Quantity;    
+                            result.Add(new RelatedProduct { Product = part.Product, Quantity = part.Quantity * relProduct.Quantity });
                         }
-                        result.AddRange(relProduct.Product.RelatedProducts);
                     }
                     
                     

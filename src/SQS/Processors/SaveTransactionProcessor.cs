@@ -18,7 +18,6 @@ using Utilities.Http;
 using Utilities.SQS;
 using Config = AcombaService.Configuration.Config;
 using Tax = AcombaService.Model.Taxes.Tax;
-using Task = System.Threading.Tasks.Task;
 using SaveTransactionRequest = AcombaService.Requests.SaveTransactionRequest;
 using SaveTransactionResponse = AcombaService.Responses.SaveTransactionResponse;
 
