@@ -44,7 +44,7 @@ namespace AcombaService.DAO
             int status = customer.FirstKey(1, true);
             var resultList = new List<object>();
             // Any non-zero status ends the walk, whether end of data or an error.
-            while (status == 0)
+            while (status == AcombaStatus.SUCCESS)
             {
                 if (syncRequest.Mode == SyncMode.FULL || (customer.CuTimeModified >= syncRequest.LastSync))
                 {

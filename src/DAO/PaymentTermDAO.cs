@@ -47,7 +47,7 @@ namespace AcombaService.DAO
             int status = acoPaymentTerm.GetCard(cp);
             // Unlike the other lookups here, a not-found status returns null silently, with no
             // warning logged.
-            if (status == 0)
+            if (status == AcombaStatus.SUCCESS)
             {
                 return acoPaymentTerm;
             }
@@ -71,7 +71,7 @@ namespace AcombaService.DAO
             // are ignored here.
             int status = acoPaymentTerm.FirstKey(1, true);
             List<object> paymentTerms = new List<object>();
-            while (status == 0)
+            while (status == AcombaStatus.SUCCESS)
             {
                 totalSend ++;
                 paymentTerms.Add(PaymentTerm.CreateFromAcomba(acoPaymentTerm));

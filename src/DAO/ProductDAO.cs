@@ -98,7 +98,7 @@ namespace AcombaService.DAO
             int totalSend = 0;
             int status = acoProduct.FirstKey(1, true);
             List<object> products = new List<object>();
-            while (status == 0)
+            while (status == AcombaStatus.SUCCESS)
             {
                 // In full mode every product is sent; otherwise only products modified at or after
                 // the last sync, so one modified exactly at LastSync is sent again.

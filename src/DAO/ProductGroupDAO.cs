@@ -62,7 +62,7 @@ namespace AcombaService.DAO
             // Product groups are always streamed in full, whatever the sync mode.
             int status = acoProductGroup.FirstKey(1, true);
             List<object> productGroups = new List<object>();
-            while (status == 0)
+            while (status == SDK.AcombaStatus.SUCCESS)
             {
                 totalSend ++;
                 // The model is built from the current cursor record, which NextKey overwrites, so

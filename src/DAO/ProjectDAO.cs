@@ -39,7 +39,7 @@ namespace AcombaService.DAO
             int totalSend = 0;
             int status = acoProject.FirstKey(1, true);
             List<object> projects = new List<object>();
-            while (status == 0)
+            while (status == SDK.AcombaStatus.SUCCESS)
             {
                 // In full mode every project is sent; otherwise only projects changed at or after
                 // LastSync, boundary included.

@@ -41,7 +41,7 @@ namespace AcombaService.DAO
             // checked.
             int status = acoSalesRep.FirstKey(1, true);
             List<object> salesReps = new List<object>();
-            while (status == 0)
+            while (status == SDK.AcombaStatus.SUCCESS)
             {
                 totalSend ++;
                 // Converts the current cursor record before NextKey replaces its fields.

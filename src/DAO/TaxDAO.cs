@@ -41,7 +41,7 @@ namespace AcombaService.DAO
             if (taxGroup == null) return taxes;
             // Reads slots 1 to 5 and stops at the first empty slot (0), so taxes after a gap are
             // never read.
-            for (int i = 1; i <= 5; i++)
+            for (int i = 1; i <= Model.Taxes.TaxGroup.MAX_TAXES; i++)
             {
                 if (taxGroup[i] == 0)
                 {

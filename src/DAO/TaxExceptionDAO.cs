@@ -48,7 +48,7 @@ namespace AcombaService.DAO
       List<object> taxExceptions = new List<object>();
       // Zero is taken as success here. Any nonzero code ends the walk, whether it means end of
       // data or a failure.
-      while (returnCode == 0)
+      while (returnCode == AcombaStatus.SUCCESS)
       {
         count++;
         taxExceptions.Add(AcombaService.Model.Taxes.TaxException.CreateFromAcomba(taxException));

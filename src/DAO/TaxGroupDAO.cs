@@ -41,7 +41,7 @@ namespace AcombaService.DAO
       int count = 0;
       int returnCode = taxGroup.FirstKey(1, true);
       List<object> tGroups = new List<object>();
-      while (returnCode == 0)
+      while (returnCode == AcombaStatus.SUCCESS)
       {
         count++;
         tGroups.Add(AcombaService.Model.Taxes.TaxGroup.CreateFromAcomba(taxGroup));

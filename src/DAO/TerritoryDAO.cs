@@ -42,7 +42,7 @@ namespace AcombaService.DAO
       // sent, and the count reports only those read so far.
       int returnCode = territory.FirstKey(1, true);
       List<object> territories = new List<object>();
-      while (returnCode == 0)
+      while (returnCode == AcombaStatus.SUCCESS)
       {
         count++;
         territories.Add(AcombaService.Model.Clients.Territory.CreateFromAcomba(territory));

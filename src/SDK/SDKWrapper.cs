@@ -93,7 +93,7 @@ namespace AcombaService.SDK
                 int sdkVersion = SDK.VaVersionSDK;
                 int val_ = SDK.Start(sdkVersion);
 
-                if (val_ != 0)
+                if (val_ != AcombaStatus.SUCCESS)
                 {
                     throw new Exception(GetErrorMessage(val_));
                 }
@@ -118,7 +118,7 @@ namespace AcombaService.SDK
                 }
 
                 val_ = acomba.OpenCompany(config.InstallationPath, config.Acomba.DataPath);
-                if (val_ != 0)
+                if (val_ != AcombaStatus.SUCCESS)
                 {
                     throw new Exceptions.AcombaConfigException("invalidDataPath", config.Acomba.DataPath, GetErrorMessage(val_));
                 }
@@ -127,7 +127,7 @@ namespace AcombaService.SDK
                 // Looks up the user record by the number set just above; the returned card
                 // position is what LogCurrentUser needs.
                 val_ = user.FindKey(1, true);
-                if (val_ != 0)
+                if (val_ != AcombaStatus.SUCCESS)
                 {
                     if (val_ == AcombaStatus.NOT_FOUND)
                     {
@@ -141,7 +141,7 @@ namespace AcombaService.SDK
 
 
                 val_ = acomba.LogCurrentUser(user.Key_UsCardPos, config.Acomba.Password);
-                if (val_ != 0)
+                if (val_ != AcombaStatus.SUCCESS)
                 {
                     throw new Exceptions.AcombaConfigException("msgError_Unauthorized", "", null);
                 }

@@ -195,7 +195,7 @@ namespace AcombaService.Model.Clients
             AcoSDK.Territory terri = new AcoSDK.Territory();
             terri.PKey_TeNumber = number;
             int retour = terri.GetFromPrimaryKey();
-            if (retour == 0)
+            if (retour == AcombaStatus.SUCCESS)
                 return terri.TeDescription;
             return null;
         }

@@ -39,7 +39,7 @@ namespace AcombaService.Model.Clients
             {
                 AcoSDK.Project subProject = new AcoSDK.Project();
                 int retour = subProject.GetCard(acombaProject[i]);
-                if (retour == 0)
+                if (retour == SDK.AcombaStatus.SUCCESS)
                 {
                     if (numbers.Length > 0) numbers.Append('/');
                     numbers.Append(subProject.PrNumber);

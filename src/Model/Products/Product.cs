@@ -256,7 +256,7 @@ namespace AcombaService.Model.Products
             // variants.
             if (segment.SeCategoryCount > 0)
             {
-                if (productItem.FindKey(1, true) == 0)
+                if (productItem.FindKey(1, true) == AcombaStatus.SUCCESS)
                 {
                     do
                     {
@@ -331,7 +331,7 @@ namespace AcombaService.Model.Products
             {
                 var taxException007 = new AcoSDK.TaxException();
                 int status = taxException007.GetCard(productAcomba.PrTaxExceptionCP);
-				if (status == 0)
+				if (status == AcombaStatus.SUCCESS)
 				{
 					return AcombaService.Model.Taxes.TaxException.CreateFromAcomba(taxException007);
 				}

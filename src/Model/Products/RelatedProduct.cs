@@ -25,7 +25,7 @@ namespace AcombaService.Model.Products
             components.Key_CoMasterProductNumber = number;
 
             var result = new List<RelatedProduct>();
-            if (components.FindKey(1, true) == 0)
+            if (components.FindKey(1, true) == AcombaStatus.SUCCESS)
             {
                 int i=1;
                 // Child slots start at 1; the first null child number ends the list.

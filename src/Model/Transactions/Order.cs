@@ -138,7 +138,7 @@ namespace AcombaService.Model.Transactions
         {
             if(taxGroup == null) return taxes;
 
-            for(int i = 1; i <= 5; i++)
+            for(int i = 1; i <= TaxGroup.MAX_TAXES; i++)
             {
                 if(taxGroup[i] == 0)
                 {

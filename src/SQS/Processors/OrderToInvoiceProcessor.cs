@@ -203,7 +203,7 @@ namespace AcombaService.SQS.Processors
                     invoice.set_ILKeepBO(i, order.get_ILKeepBO(i));
 
                     // Each line carries five tax rate slots, numbered 1 to 5.
-                    for (var l = 1; l<= 5; l++)
+                    for (var l = 1; l<= Model.Taxes.TaxGroup.MAX_TAXES; l++)
                     {
                         invoice.set_ILTaxLineRate(i, l, order.get_ILTaxLineRate(i, l));    
                     }

@@ -1044,7 +1044,7 @@ namespace AcombaService.SQS.Processors
         {
             AcoSDK.TaxException taxException = (AcoSDK.TaxException)TaxExceptionDAO.Instance.GetAcombaEntityByCpAndUnique(entityRef);
             // A tax exception holds up to 5 tax slots, 1-based.
-            for (int i = 1; i <= 5; i++)
+            for (int i = 1; i <= Model.Taxes.TaxGroup.MAX_TAXES; i++)
             {
                 if (taxException[i] == taxCp)
                 {
@@ -1061,7 +1061,7 @@ namespace AcombaService.SQS.Processors
                         Tax029 taxRate = new Tax029();
                         int status = taxRate.GetCard(taxCp);
 
-                        if (status == 0) // Success
+                        if (status == AcombaStatus.SUCCESS)
                         {
                             LOG.Debug("taxException.TETaxRateLine[i] = " + taxException.TETaxRateLine[i]);
                             // The rate read here is in hundredths of a percent: 1500 means 15% and
@@ -1141,7 +1141,7 @@ namespace AcombaService.SQS.Processors
                 transaction.ILProjectNumber[i] = "";
 
                 transaction.ILProductNumber[i] = "";
-                for (int k = 1; k <= 5; k++)
+                for (int k = 1; k <= Model.Taxes.TaxGroup.MAX_TAXES; k++)
                 {
                     transaction.ILTaxLineRate[i, k] = 0;
                     transaction.ILUnitTaxAmount[i, k] = 0;
