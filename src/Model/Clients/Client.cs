@@ -97,7 +97,7 @@ namespace AcombaService.Model.Clients
                 client.Province = XmlUtils.CleanInvalidXmlChars(acombaCustomer.CuProvince);
                 client.IsoCountry = XmlUtils.CleanInvalidXmlChars(acombaCustomer.CuISOCountryCode);
 
-                client.Email = XmlUtils.CleanInvalidXmlChars(acombaCustomer.get_CuEMail(AcoSDK.EMailType.EMail_Min));
+                client.Email = XmlUtils.CleanInvalidXmlChars(acombaCustomer.get_CuEMail(AcoSDK.EMailType.EMail_One));
                 client.EmailPersonal = XmlUtils.CleanInvalidXmlChars(acombaCustomer.get_CuEMail(AcoSDK.EMailType.EMail_Two));
                 client.EmailOther = XmlUtils.CleanInvalidXmlChars(acombaCustomer.get_CuEMail(AcoSDK.EMailType.EMail_Three));
 
@@ -105,9 +105,9 @@ namespace AcombaService.Model.Clients
                 client.PhoneUser1Ext = XmlUtils.CleanInvalidXmlChars(acombaCustomer.get_CuPhoneExtention(AcoSDK.PhoneType.Ph_User1));
                 client.PhoneUser1Desc = XmlUtils.CleanInvalidXmlChars(acombaCustomer.get_CuPhoneDescription(AcoSDK.PhoneType.Ph_User1));
 
-                client.PhoneMain = XmlUtils.CleanInvalidXmlChars(acombaCustomer.get_CuPhoneNumber(AcoSDK.PhoneType.Ph_Min));
-                client.PhoneMainExt = XmlUtils.CleanInvalidXmlChars(acombaCustomer.get_CuPhoneExtention(AcoSDK.PhoneType.Ph_Min));
-                client.PhoneMainDesc = XmlUtils.CleanInvalidXmlChars(acombaCustomer.get_CuPhoneDescription(AcoSDK.PhoneType.Ph_Min));
+                client.PhoneMain = XmlUtils.CleanInvalidXmlChars(acombaCustomer.get_CuPhoneNumber(AcoSDK.PhoneType.Ph_Number));
+                client.PhoneMainExt = XmlUtils.CleanInvalidXmlChars(acombaCustomer.get_CuPhoneExtention(AcoSDK.PhoneType.Ph_Number));
+                client.PhoneMainDesc = XmlUtils.CleanInvalidXmlChars(acombaCustomer.get_CuPhoneDescription(AcoSDK.PhoneType.Ph_Number));
 
                 client.Fax = XmlUtils.CleanInvalidXmlChars(acombaCustomer.get_CuPhoneNumber(AcoSDK.PhoneType.Ph_Fax));
                 client.FaxExt = XmlUtils.CleanInvalidXmlChars(acombaCustomer.get_CuPhoneExtention(AcoSDK.PhoneType.Ph_Fax));

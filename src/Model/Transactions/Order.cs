@@ -50,7 +50,7 @@ namespace AcombaService.Model.Transactions
                 order.Client.City = invoicing.InCity;
                 order.Client.PostalCode = invoicing.InPostalCode;
                 order.Client.IsoCountry = invoicing.InISOCountryCode;
-                order.Client.PhoneMain = invoicing[Ph_Min];
+                order.Client.PhoneMain = invoicing[Ph_Number];
                 order.Client.Fax = invoicing[Ph_Fax];
                 order.ShippingInfo = GetShippingInfo(invoicing);
             }
@@ -60,7 +60,7 @@ namespace AcombaService.Model.Transactions
                 order.Client.City = invoicing.InShipCity;
                 order.Client.PostalCode = invoicing.InShipPostalCode;
                 order.Client.IsoCountry = invoicing.InShipISOCountryCode;
-                order.Client.PhoneMain = invoicing.InShipPhoneNumber[Ph_Min];
+                order.Client.PhoneMain = invoicing.InShipPhoneNumber[Ph_Number];
                 order.Client.Fax = invoicing.InShipPhoneNumber[Ph_Fax];
             }
 
@@ -245,7 +245,7 @@ namespace AcombaService.Model.Transactions
                 && string.IsNullOrEmpty(invoicing.InShipCity)
                 && string.IsNullOrEmpty(invoicing.InShipName)
                 && string.IsNullOrEmpty(invoicing.InShipPostalCode)
-                && string.IsNullOrEmpty(invoicing.InShipPhoneNumber[Ph_Min])
+                && string.IsNullOrEmpty(invoicing.InShipPhoneNumber[Ph_Number])
                 && string.IsNullOrEmpty(invoicing.InShipPhoneNumber[Ph_Fax])) return null;
 
             ShippingInfo shippingInfo = new ShippingInfo
@@ -255,9 +255,9 @@ namespace AcombaService.Model.Transactions
                 City = invoicing.InShipCity,
                 Name = invoicing.InShipName,
                 PostalCode = invoicing.InShipPostalCode,
-                PhoneMain = invoicing.InShipPhoneNumber[Ph_Min],
-                PhoneMainExt = invoicing.InShipPhoneExtention[Ph_Min],
-                PhoneMainDesc = invoicing.InShipPhoneDescription[Ph_Min],
+                PhoneMain = invoicing.InShipPhoneNumber[Ph_Number],
+                PhoneMainExt = invoicing.InShipPhoneExtention[Ph_Number],
+                PhoneMainDesc = invoicing.InShipPhoneDescription[Ph_Number],
                 Fax = invoicing.InShipPhoneNumber[Ph_Fax],
                 FaxExt = invoicing.InShipPhoneExtention[Ph_Fax],
                 FaxDesc = invoicing.InShipPhoneDescription[Ph_Fax]

@@ -36,7 +36,7 @@ namespace AcombaService.SQS.Processors
 
         protected override InvoicingType GetInvoicingType()
         {
-            return InvoicingType.ITp_Min;
+            return InvoicingType.ITp_Invoice;
         }
 
         protected override void SetProject(ITransaction transaction, SaveTransactionRequest request, Customer customer)
@@ -57,7 +57,7 @@ namespace AcombaService.SQS.Processors
 
         protected override InvoicingLineType GetInvoicingLineType()
         {
-            return InvoicingLineType.IL_Min;
+            return InvoicingLineType.IL_Invoice;
         }
 
         protected override double GetInvoicedQuantity(TransactionItem item)

@@ -190,7 +190,7 @@ namespace AcombaService.SQS.Processors
                     order.set_ILInvoicedQty(i, order.get_ILOrderedQty(i));
 
                     invoice.set_ILLineNumber(i, order.get_ILLineNumber(i));
-                    invoice.set_ILType(i, InvoicingLineType.IL_Min);
+                    invoice.set_ILType(i, InvoicingLineType.IL_Invoice);
                     invoice.set_ILProductNumber(i, order.get_ILProductNumber(i));
                     invoice.set_ILProductCP(i, order.get_ILProductCP(i));
                     invoice.set_ILDescription(i, order.get_ILDescription(i));
