@@ -17,12 +17,12 @@ namespace AcombaService
             }
         }
 
-        public static String Get(String _key)
+        public static String Get(String key)
         {
-            var _o = AcombaService.Properties.Resources.ResourceManager.GetString(String.Format("{0}{1}", _key, _suffixKey));
+            var text = AcombaService.Properties.Resources.ResourceManager.GetString(String.Format("{0}{1}", key, _suffixKey));
 
-            if (_o != null)
-                return _o;
+            if (text != null)
+                return text;
             else 
                 return "";
         }

@@ -63,18 +63,18 @@ namespace AcombaService.DAO
 
             // A new Invoicing COM object is created on every call, so key and cursor state never
             // carry over between lookups.
-            var mAcombaInvoicingAddnew = new AcoSDK.Invoicing();
+            var acombaInvoicing = new AcoSDK.Invoicing();
 
-            mAcombaInvoicingAddnew.BlankKey();
-            mAcombaInvoicingAddnew.Key_InInvoiceType = AcoSDK.InvoicingType.ITp_Order;
-            mAcombaInvoicingAddnew.Key_InInvoiceNumber = number;
-            int nRC = mAcombaInvoicingAddnew.SearchKey(1, true);
+            acombaInvoicing.BlankKey();
+            acombaInvoicing.Key_InInvoiceType = AcoSDK.InvoicingType.ITp_Order;
+            acombaInvoicing.Key_InInvoiceNumber = number;
+            int nRC = acombaInvoicing.SearchKey(1, true);
             // SearchKey may position on the nearest key rather than an exact match, so the number
             // is compared again before the position is trusted.
-            if (nRC == AcombaStatus.SUCCESS && mAcombaInvoicingAddnew.Key_InInvoiceNumber == number)
+            if (nRC == AcombaStatus.SUCCESS && acombaInvoicing.Key_InInvoiceNumber == number)
             {
                 // Order is found : GET ITS CARD POSITION
-                int cp = mAcombaInvoicingAddnew.CardPos;
+                int cp = acombaInvoicing.CardPos;
                 LOG.Debug(string.Format("SearchKey - Order # {0} found. CP = {1}", number, cp));
                 return cp;
             }
@@ -84,16 +84,16 @@ namespace AcombaService.DAO
 
                 // Fallback scan: walks the whole index backwards from the last key, matching
                 // number and order type, so its cost grows with the number of invoices.
-                nRC = mAcombaInvoicingAddnew.LastKey(1, true);
+                nRC = acombaInvoicing.LastKey(1, true);
                 while (nRC == AcombaStatus.SUCCESS)
                 {
-                    if (number.Equals(mAcombaInvoicingAddnew.Key_InInvoiceNumber) && mAcombaInvoicingAddnew.InInvoiceType == AcoSDK.InvoicingType.ITp_Order)
+                    if (number.Equals(acombaInvoicing.Key_InInvoiceNumber) && acombaInvoicing.InInvoiceType == AcoSDK.InvoicingType.ITp_Order)
                     {
-                        LOG.Info(string.Format("Order # {0} found. CP = {1}", number, mAcombaInvoicingAddnew.CardPos));
-                        return mAcombaInvoicingAddnew.CardPos;
+                        LOG.Info(string.Format("Order # {0} found. CP = {1}", number, acombaInvoicing.CardPos));
+                        return acombaInvoicing.CardPos;
                     }
 
-                    nRC = mAcombaInvoicingAddnew.PrevKey(1, true);
+                    nRC = acombaInvoicing.PrevKey(1, true);
                 }
 
                 LOG.Info(string.Format("Order # {0} NOT FOUND !", number));

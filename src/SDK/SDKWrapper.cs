@@ -65,8 +65,8 @@ namespace AcombaService.SDK
 
         public int GetSDKVersion()
         {
-            AcoSDKX SDK = new AcoSDKX();
-            return SDK.VaVersionSDK;
+            AcoSDKX sdk = new AcoSDKX();
+            return sdk.VaVersionSDK;
         }
 
         private void Login(Configuration.Config config)
@@ -86,16 +86,16 @@ namespace AcombaService.SDK
                 acomba?.CloseCompany();
                 acomba = new AcombaX();
 
-                AcoSDKX SDK = new AcoSDKX();
+                AcoSDKX sdk = new AcoSDKX();
 
                 User user = new User();
 
-                int sdkVersion = SDK.VaVersionSDK;
-                int val_ = SDK.Start(sdkVersion);
+                int sdkVersion = sdk.VaVersionSDK;
+                int status = sdk.Start(sdkVersion);
 
-                if (val_ != AcombaStatus.SUCCESS)
+                if (status != AcombaStatus.SUCCESS)
                 {
-                    throw new Exception(GetErrorMessage(val_));
+                    throw new Exception(GetErrorMessage(status));
                 }
                 // A null argument falls back to the stored config; if both are null the SDK is
                 // started but no company is opened and the count is not raised.
@@ -117,31 +117,31 @@ namespace AcombaService.SDK
                     throw new Exceptions.AcombaConfigException("invalidDataPath", config.Acomba.DataPath, null);
                 }
 
-                val_ = acomba.OpenCompany(config.InstallationPath, config.Acomba.DataPath);
-                if (val_ != AcombaStatus.SUCCESS)
+                status = acomba.OpenCompany(config.InstallationPath, config.Acomba.DataPath);
+                if (status != AcombaStatus.SUCCESS)
                 {
-                    throw new Exceptions.AcombaConfigException("invalidDataPath", config.Acomba.DataPath, GetErrorMessage(val_));
+                    throw new Exceptions.AcombaConfigException("invalidDataPath", config.Acomba.DataPath, GetErrorMessage(status));
                 }
 
                 user.PKey_UsNumber = config.Acomba.Username;
                 // Looks up the user record by the number set just above; the returned card
                 // position is what LogCurrentUser needs.
-                val_ = user.FindKey(1, true);
-                if (val_ != AcombaStatus.SUCCESS)
+                status = user.FindKey(1, true);
+                if (status != AcombaStatus.SUCCESS)
                 {
-                    if (val_ == AcombaStatus.NOT_FOUND)
+                    if (status == AcombaStatus.NOT_FOUND)
                     {
                         throw new Exceptions.AcombaConfigException("userNotFound", config.Acomba.Username, null);
                     }
                     else
                     {
-                        throw new Exception(GetErrorMessage(val_));
+                        throw new Exception(GetErrorMessage(status));
                     }
                 }
 
 
-                val_ = acomba.LogCurrentUser(user.Key_UsCardPos, config.Acomba.Password);
-                if (val_ != AcombaStatus.SUCCESS)
+                status = acomba.LogCurrentUser(user.Key_UsCardPos, config.Acomba.Password);
+                if (status != AcombaStatus.SUCCESS)
                 {
                     throw new Exceptions.AcombaConfigException("msgError_Unauthorized", "", null);
                 }

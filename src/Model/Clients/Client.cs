@@ -190,13 +190,13 @@ namespace AcombaService.Model.Clients
             return client;
         }
 
-        private static string GetTerritoryDescrption(int number)
+        private static string GetTerritoryDescription(int number)
         {
-            AcoSDK.Territory terri = new AcoSDK.Territory();
-            terri.PKey_TeNumber = number;
-            int retour = terri.GetFromPrimaryKey();
-            if (retour == AcombaStatus.SUCCESS)
-                return terri.TeDescription;
+            AcoSDK.Territory territory = new AcoSDK.Territory();
+            territory.PKey_TeNumber = number;
+            int status = territory.GetFromPrimaryKey();
+            if (status == AcombaStatus.SUCCESS)
+                return territory.TeDescription;
             return null;
         }
 

@@ -38,8 +38,8 @@ namespace AcombaService.Model.Clients
             for (int i = 1; i <= 3; i++)
             {
                 AcoSDK.Project subProject = new AcoSDK.Project();
-                int retour = subProject.GetCard(acombaProject[i]);
-                if (retour == SDK.AcombaStatus.SUCCESS)
+                int status = subProject.GetCard(acombaProject[i]);
+                if (status == SDK.AcombaStatus.SUCCESS)
                 {
                     if (numbers.Length > 0) numbers.Append('/');
                     numbers.Append(subProject.PrNumber);

@@ -149,7 +149,7 @@ namespace AcombaService.Model.Products
              };
             // Labels must be set before GetProductItems runs, since variants append their specs to
             // these label texts.
-            setLabels(acombaProduct, product, language);
+            SetLabels(acombaProduct, product, language);
 
             SetTaxInfos(acombaProduct, product);
 
@@ -175,11 +175,11 @@ namespace AcombaService.Model.Products
                 if (psCp == 0) break;
               
                 var supplier = (AcoSDK.ProductSupplier)ProductSupplierDAO.Instance.GetAcombaEntityByCp(psCp);
-                EntityRef ref_ = supplier != null ? EntityRef.CreateRef(supplier.CardPos, supplier.PSUnique) : null;
+                EntityRef supplierRef = supplier != null ? EntityRef.CreateRef(supplier.CardPos, supplier.PSUnique) : null;
 
-                if (ref_ == null) break;
+                if (supplierRef == null) break;
 
-                product.ProductSuppliers.Add(ref_);
+                product.ProductSuppliers.Add(supplierRef);
             }
 
             // These fields are read only on SDK version 22 or later; on older versions they keep
@@ -209,7 +209,7 @@ namespace AcombaService.Model.Products
         /// throws. The mapping from Language values to the label properties is different for each
         /// branch.
         /// </summary>
-        private static void setLabels(IProduct productAcomba, Product product, string language)
+        private static void SetLabels(IProduct productAcomba, Product product, string language)
         {
             if (language.Equals("fr"))
             {
@@ -329,11 +329,11 @@ namespace AcombaService.Model.Products
             // as having no exception.
             if (productAcomba.PrProductTaxException != 0 && productAcomba.PrTaxExceptionCP != 0)
             {
-                var taxException007 = new AcoSDK.TaxException();
-                int status = taxException007.GetCard(productAcomba.PrTaxExceptionCP);
+                var acoTaxException = new AcoSDK.TaxException();
+                int status = acoTaxException.GetCard(productAcomba.PrTaxExceptionCP);
 				if (status == AcombaStatus.SUCCESS)
 				{
-					return AcombaService.Model.Taxes.TaxException.CreateFromAcomba(taxException007);
+					return AcombaService.Model.Taxes.TaxException.CreateFromAcomba(acoTaxException);
 				}
 				else
 				{

@@ -12,12 +12,12 @@ namespace AcombaService.Model.Taxes
         {
             if (taxExceptionAcomba == null) return null;
 
-            var taxGroup = new TaxException();
+            var taxException = new TaxException();
 
-            taxGroup.Taxes = new List<Tax>();
-            taxGroup.Label = taxExceptionAcomba.TeDescription;
-            taxGroup.Cp = taxExceptionAcomba.CardPos;
-            taxGroup.Unique = taxExceptionAcomba.TeUnique;
+            taxException.Taxes = new List<Tax>();
+            taxException.Label = taxExceptionAcomba.TeDescription;
+            taxException.Cp = taxExceptionAcomba.CardPos;
+            taxException.Unique = taxExceptionAcomba.TeUnique;
 
             // Same slot walk as TaxGroup: 1-based and stopping at the first empty slot.
             for (int idx = 1; idx <= MAX_TAXES; idx++)
@@ -25,10 +25,10 @@ namespace AcombaService.Model.Taxes
                 if (taxExceptionAcomba[idx] == 0)
                     break;
 
-                taxGroup.Taxes.Add(Tax.CreateFromAcoSDK(taxExceptionAcomba, idx));
+                taxException.Taxes.Add(Tax.CreateFromAcoSDK(taxExceptionAcomba, idx));
             }
 
-            return taxGroup;
+            return taxException;
         }
     }
 }

@@ -34,11 +34,11 @@ namespace AcombaService.Model.Taxes
         {
             if (taxGroupAcomba == null) return null;
 
-            var taxgoup = new TaxGroup();
-            taxgoup.Taxes = new List<Tax>();
-            taxgoup.Label = taxGroupAcomba.TGNumber;
-            taxgoup.Cp = taxGroupAcomba.CardPos;
-            taxgoup.Unique = taxGroupAcomba.TGUnique;
+            var taxGroup = new TaxGroup();
+            taxGroup.Taxes = new List<Tax>();
+            taxGroup.Label = taxGroupAcomba.TGNumber;
+            taxGroup.Cp = taxGroupAcomba.CardPos;
+            taxGroup.Unique = taxGroupAcomba.TGUnique;
 
             // SDK slots run from 1 to MAX_TAXES; the first empty slot (0) ends the list, so taxes
             // after a gap are never read.
@@ -47,10 +47,10 @@ namespace AcombaService.Model.Taxes
                 if (taxGroupAcomba[idx] == 0)
                     break;
 
-                taxgoup.Taxes.Add(Tax.CreateFromAcoSDK(taxGroupAcomba, idx));    
+                taxGroup.Taxes.Add(Tax.CreateFromAcoSDK(taxGroupAcomba, idx));    
             }
 
-            return taxgoup;
+            return taxGroup;
         }
     }
 }

@@ -144,22 +144,22 @@ namespace AcombaService.Model.Transactions
                 {
                     break;
                 }
-                object o;
+                object tax;
                 int status;
                 // Before SDK version 29 the older Tax class is used, from version 29 the Tax029
                 // class; the list holds either type, and IsTaxable must cast it the same way.
                 if(SDKWrapper.Instance.GetSDKVersion() < 29)
                 {
-                    o = new AcoSDK.Tax();
-                    status = ((AcoSDK.Tax)o).GetCard(taxGroup[i]);
+                    tax = new AcoSDK.Tax();
+                    status = ((AcoSDK.Tax)tax).GetCard(taxGroup[i]);
                 }
                 else
                 {
-                    o = new AcoSDK.Tax029();
-                    status = ((AcoSDK.Tax029)o).GetCard(taxGroup[i]);
+                    tax = new AcoSDK.Tax029();
+                    status = ((AcoSDK.Tax029)tax).GetCard(taxGroup[i]);
                 }
                 if(status != AcombaStatus.SUCCESS) throw new Exception(SDKWrapper.Instance.GetErrorMessage(status));
-                taxes.Add(o);
+                taxes.Add(tax);
             }
             return taxes;
         }

@@ -73,11 +73,11 @@ namespace AcombaService.SQS.Processors
 
         protected override ITransaction GetTransaction(SaveTransactionRequest request)
         {
-            var t = base.GetTransaction(request);
+            var transaction = base.GetTransaction(request);
             // Blanking the card and key keeps values from earlier use out of the new invoice.
-            t.BlankCard();
-            t.BlankKey();
-            return t;
+            transaction.BlankCard();
+            transaction.BlankKey();
+            return transaction;
         }
     }
 }

@@ -45,61 +45,61 @@ namespace AcombaService.SQS.Processors
 
             LOG.Info(string.Format("OrderToInvoice : CP: {0}, Number: {1}", response.Cp, response.Number));
             
-            var _order = CreateTransaction();
-            var _invoice = CreateTransaction();
-            Customer _customer = null;
+            var order = CreateTransaction();
+            var invoice = CreateTransaction();
+            Customer customer = null;
 
             try
             {
 
                 // The reserved order card is freed in the finally block on every path.
-                var ret = _order.ReserveCard(response.Cp);
+                var ret = order.ReserveCard(response.Cp);
                 if (ret == AcombaStatus.NOT_FOUND)
                     throw new Exception(string.Format("Cannot find order: {0}", response.Number));
                 else if (ret != AcombaStatus.SUCCESS)
                     throw new Exception(string.Format("Error reading order #{0} : {1}", response.Number, SDKWrapper.Instance.GetErrorMessage(ret)));
 
-                _customer = (Customer)ClientDAO.Instance.GetAcombaEntityByCp(_order.InCustomerSupplierCP);
+                customer = (Customer)ClientDAO.Instance.GetAcombaEntityByCp(order.InCustomerSupplierCP);
 
-                this.InitInvoice(_invoice, _order, _customer);
-                CopyAddresses(_invoice, _order, _customer);
+                this.InitInvoice(invoice, order, customer);
+                CopyAddresses(invoice, order, customer);
                 // ProcessItemList also sets the order's invoiced quantities, and ModifyCard writes
                 // them back after the invoice is created.
-                this.ProcessItemList(_invoice, _order, _customer);
-                _invoice.InCurrentDay = 1;
+                this.ProcessItemList(invoice, order, customer);
+                invoice.InCurrentDay = 1;
                 
-                ret = _invoice.OrderToInvoice(response.Cp);
+                ret = invoice.OrderToInvoice(response.Cp);
                 if (ret != AcombaStatus.SUCCESS)
                     throw new Exception(SDKWrapper.Instance.GetErrorMessage(ret));
 
-                ret = _order.ModifyCard(true);
+                ret = order.ModifyCard(true);
                 if (ret != AcombaStatus.SUCCESS)
                     throw new Exception(SDKWrapper.Instance.GetErrorMessage(ret));
 
                 // The invoice's card position is known only after OrderToInvoice. The card is then
                 // read back to get its number.
-                response.InvoiceCP = _invoice.Var_InvoiceCP;
+                response.InvoiceCP = invoice.Var_InvoiceCP;
 
-                _invoice.GetCard(response.InvoiceCP);
+                invoice.GetCard(response.InvoiceCP);
 
-                response.InvoiceNumber = _invoice.InInvoiceNumber;
-                _invoice.FreeCard();
+                response.InvoiceNumber = invoice.InInvoiceNumber;
+                invoice.FreeCard();
 
             }
             catch (Exception e)
             {
                 response.Exception = e.ToString();
-                LOG.Error(_order.ToString(), e);
+                LOG.Error(order.ToString(), e);
                 return null;
             }
             finally
             {
-                _order.FreeCard();
+                order.FreeCard();
 
                 
             }
             // Reached only on success, because the catch block returns first.
-            TransposeDeposit(_invoice, _order, _customer);
+            TransposeDeposit(invoice, order, customer);
             LOG.Info(string.Format("Invoice {0} created.", response.InvoiceNumber));
             return null;
         }

@@ -148,10 +148,10 @@ namespace AcombaService.SQS.Processors
                         HttpSendResponseToProgression(request, response);
                     }
                 }
-                catch (Amazon.SQS.AmazonSQSException AwsEx)
+                catch (Amazon.SQS.AmazonSQSException awsEx)
                 {
                     //Response queue must not be valid anymore so send via http instead
-                    LOG.Error("Unable to send response via SQS .. fallback to https", AwsEx);
+                    LOG.Error("Unable to send response via SQS .. fallback to https", awsEx);
                     // Same HTTP fallback as above, used when the SQS send throws.
                     HttpSendResponseToProgression(request, response);
                 }
@@ -256,7 +256,7 @@ namespace AcombaService.SQS.Processors
             // Declared outside the try so the finally block can free it even if creating the
             // transaction fails.
             ITransaction transaction = null;
-            Customer clientClient = null;
+            Customer customer = null;
             try
             {
                 #region Transaction handling
@@ -271,7 +271,7 @@ namespace AcombaService.SQS.Processors
                 {
                     // getting invoicedTo client
                     Customer acoInvoicedTo = GetCustomer(request.Transaction.Client.InvoicedTo);
-                    // clientClient est Acomba, celui qu'on passe en param sur la transaction
+                    // customer est Acomba, celui qu'on passe en param sur la transaction
                     if (acoInvoicedTo == null)
                     {
                         // création du destinataire s'il n'existe pas déjà
@@ -283,13 +283,13 @@ namespace AcombaService.SQS.Processors
                 }
 
                 // getting client
-                clientClient = GetCustomer(request.Transaction.Client);
+                customer = GetCustomer(request.Transaction.Client);
                 // A customer that is not found by CP or by number is created from the request
                 // data.
-                if (clientClient == null)
+                if (customer == null)
                 {
                     // Creating Acomba client if nor existing already
-                    clientClient = ClientDAO.Instance.CreateCustomer(request.Transaction.Client);
+                    customer = ClientDAO.Instance.CreateCustomer(request.Transaction.Client);
                 }
 
                 // Same condition as the block above, so invoicedTo is set whenever this block
@@ -298,14 +298,14 @@ namespace AcombaService.SQS.Processors
                 {
                     // Language value 3 is treated as unset and replaced with the request's
                     // language before the link is saved.
-                    if (clientClient.CuLanguage == 3) clientClient.CuLanguage = request.Transaction.Client.Language; // if it didn't exist, we update it
+                    if (customer.CuLanguage == 3) customer.CuLanguage = request.Transaction.Client.Language; // if it didn't exist, we update it
                     // The bill-to card is freed only after the client has been linked to it.
-                    ClientDAO.Instance.UpdateInvoicedTo(clientClient, invoicedTo);
+                    ClientDAO.Instance.UpdateInvoicedTo(customer, invoicedTo);
                     invoicedTo?.FreeCard();
                 }
                 // The customer must be set before the tax group and lines, because tax computation
                 // later reads the customer's exemptions.
-                SetCustomer(request, transaction, clientClient);
+                SetCustomer(request, transaction, customer);
 
                 // SetTaxGroup
                 transaction.InTaxGroupCP = request.Transaction.TaxGroup?.Cp ?? 0;
@@ -330,7 +330,7 @@ namespace AcombaService.SQS.Processors
                 transaction.InReference = request.Transaction.Reference;
 
                 // SetProject
-                SetProject(transaction, request, clientClient);
+                SetProject(transaction, request, customer);
 
                 #endregion
 
@@ -340,7 +340,7 @@ namespace AcombaService.SQS.Processors
                 // Must run after ProcessItemList, which appends the transport item that tax totals
                 // read. It must also run before ClearItemFields, so the shipping and tax lines sit
                 // inside TANumLines and are not wiped.
-                Finalize(transaction, request, clientClient);
+                Finalize(transaction, request, customer);
 
                 // clear all item indexes after the last item added by the SDK
                 ClearItemFields(transaction, transaction.TANumLines);
@@ -379,7 +379,7 @@ namespace AcombaService.SQS.Processors
                 // its Cp later.
                 response.Cp = transaction.CardPos;
                 // The client is built from the card before FreeCard releases it in the finally block.
-                response.Client = Client.CreateFromAcomba(clientClient, request.Lang);
+                response.Client = Client.CreateFromAcomba(customer, request.Lang);
 
                 // Copies the caller's IDs back onto the response, because the Acomba client does
                 // not carry them. Each ID is 0 when the request had none.
@@ -420,7 +420,7 @@ namespace AcombaService.SQS.Processors
                 // carried a positive Cp.
                 transaction?.FreeCardNumber();
                 // The customer card is freed on success and on failure alike.
-                clientClient?.FreeCard();
+                customer?.FreeCard();
             }
             // The session callback's return value is not used by this processor.
             return null;
@@ -1058,15 +1058,15 @@ namespace AcombaService.SQS.Processors
                     {
                         tax.Taxable = taxException.TETaxType[i] == TaxType.TT_TaxableTax;
                         tax.TaxRateLine = taxException.TETaxRateLine[i];
-                        Tax029 taxRate = new Tax029();
-                        int status = taxRate.GetCard(taxCp);
+                        Tax029 tax029 = new Tax029();
+                        int status = tax029.GetCard(taxCp);
 
                         if (status == AcombaStatus.SUCCESS)
                         {
                             LOG.Debug("taxException.TETaxRateLine[i] = " + taxException.TETaxRateLine[i]);
                             // The rate read here is in hundredths of a percent: 1500 means 15% and
                             // gives 0.15.
-                            tax.Rate = (double)taxRate[taxException.TETaxRateLine[i]] / 100;
+                            tax.Rate = (double)tax029[taxException.TETaxRateLine[i]] / 100;
                             LOG.Debug(string.Format("tax.value = {0}", tax.Rate));
                         }
                         else

@@ -29,9 +29,9 @@ namespace AcombaService.SQS.Processors
                 // Set before streaming so that any translated text built during the sync,
                 // including error messages, uses the requester's language.
                 I18n.Lang = syncRequest.Lang;
-                int productCount = SendEntitiesToProgression(syncRequest);
+                int count = SendEntitiesToProgression(syncRequest);
                 // The count that is sent is whatever the DAO returned from streaming.
-                SQSSender.Instance.SendCompleted(syncRequest.ResponseQueueUrl, productCount);
+                SQSSender.Instance.SendCompleted(syncRequest.ResponseQueueUrl, count);
             }
             catch(Exception e)
             {
