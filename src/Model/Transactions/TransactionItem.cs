@@ -26,7 +26,7 @@ namespace AcombaService.Model.Transactions
         /// Default tax rates apply only when neither a tax exception nor an explicit tax list is
         /// set; an empty Taxes list still counts as an override.
         /// </summary>
-        public bool isUseDefaultTaxRate()
+        public bool UsesDefaultTaxRate()
         {
             return TaxException == null && Taxes == null;
         }

@@ -929,7 +929,7 @@ namespace AcombaService.SQS.Processors
                     Boolean taxOnTax = false;
 
                     // si la taxe est par défaut
-                    if (transactionItem.isUseDefaultTaxRate())
+                    if (transactionItem.UsesDefaultTaxRate())
                     {
                         // Tax on tax: this tax's rounded amount is added to the base for the taxes
                         // after it.
