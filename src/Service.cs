@@ -96,15 +96,13 @@ namespace AcombaService
                 catch (Exception e)
                 {
 
-                    if (e is WebException)
+                    if (e is WebException webEx)
                     {
-                        var webEx = (WebException)e;
                         // Without an HTTP response the code stays OK, so connection failures are
                         // retried instead of ending the agent.
                         var code = HttpStatusCode.OK;
-                        if (webEx.Response != null && webEx.Response is HttpWebResponse)
+                        if (webEx.Response is HttpWebResponse httpWebResponse)
                         {
-                            var httpWebResponse = (HttpWebResponse)webEx.Response;
                             code = httpWebResponse.StatusCode;
                             log.Error(string.Format("Server returned error : {0}", code), e);
                         }

@@ -22,11 +22,10 @@ namespace AcombaService.Model.Taxes
         /// </summary>
         public static Tax CreateFromAcoSDK(AcoSDK.TaxGroup taxGroup, int idx)
         {
-            int status = 0;
             var tax = new Tax();
 
             var tax029 = new Tax029();
-            status = tax029.GetCard(taxGroup[idx]);
+            int status = tax029.GetCard(taxGroup[idx]);
             if (status == AcombaStatus.SUCCESS)
             {
                 tax.Name = tax029.TaNumber;
@@ -50,11 +49,10 @@ namespace AcombaService.Model.Taxes
         /// </summary>
         public static Tax CreateFromAcoSDK(AcoSDK.TaxException taxException, int idx)
         {
-            int status = 0;
             var tax = new Tax();
 
             var tax029 = new Tax029();
-            status = tax029.GetCard(taxException[idx]);
+            int status = tax029.GetCard(taxException[idx]);
             if (status == AcombaStatus.SUCCESS)
             {
                 tax.Name = tax029.TaNumber;

@@ -80,8 +80,7 @@ namespace AcombaService.Model.Transactions
             List<object> taxes = null;
             if(acoTaxGroup != null)
             {
-                taxes = new List<object>();
-                taxes = GetTaxes(acoTaxGroup, taxes);
+                taxes = GetTaxes(acoTaxGroup, new List<object>());
             }
 
             // SDK line indexes start at 1 and run up to TANumLines inclusive.

@@ -54,9 +54,8 @@ namespace AcombaService.SQS.Processors
         protected override void AfterSave(SaveTransactionRequest request, SaveTransactionResponse response)
         {
             var saveOrderRequest = (SaveOrderRequest) request;
-            var saveOrderResponse = (SaveOrderResponse) response;
             // No invoice is attempted when the save failed or CreateInvoice is false.
-            if (saveOrderResponse.Exception != null)
+            if (response.Exception != null)
                 return;
 
             if (!saveOrderRequest.CreateInvoice)

@@ -270,16 +270,13 @@ namespace AcombaService.SQS.Processors
                 if (request.UseInvoicedTo && request.Transaction.Client?.InvoicedTo != null) // if there's an invoicedTo
                 {
                     // getting invoicedTo client
-                    Customer acoInvoicedTo = GetCustomer(request.Transaction.Client.InvoicedTo);
+                    invoicedTo = GetCustomer(request.Transaction.Client.InvoicedTo);
                     // customer est Acomba, celui qu'on passe en param sur la transaction
-                    if (acoInvoicedTo == null)
+                    if (invoicedTo == null)
                     {
                         // création du destinataire s'il n'existe pas déjà
-                        acoInvoicedTo = ClientDAO.Instance.CreateCustomer(request.Transaction.Client?.InvoicedTo);
+                        invoicedTo = ClientDAO.Instance.CreateCustomer(request.Transaction.Client?.InvoicedTo);
                     }
-                    // May still be null if creation returned null; UpdateInvoicedTo then receives
-                    // null.
-                    invoicedTo = acoInvoicedTo;
                 }
 
                 // getting client
@@ -499,7 +496,7 @@ namespace AcombaService.SQS.Processors
             if (term != null)
             {
                 transaction.InTermDescription = term.CTDescription;
-                if (transaction is Transaction027) ((Transaction027)transaction).InTermNumber = term.CTNumber;
+                if (transaction is Transaction027 transaction027) transaction027.InTermNumber = term.CTNumber;
             }
 
             transaction.InAddress = client.Address ?? customer.CuAddress;

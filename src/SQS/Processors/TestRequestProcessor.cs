@@ -32,9 +32,9 @@ namespace AcombaService.SQS.Processors
                 BaseResponse response = new BaseResponse(e);
                 // For config errors, the raw exception text is replaced by a translated message
                 // looked up from the exception's key.
-                if(e is AcombaConfigException)
+                if(e is AcombaConfigException configException)
                 {
-                    response.Exception = I18n.Get(((AcombaConfigException)e).MessageKey);
+                    response.Exception = I18n.Get(configException.MessageKey);
                     response.ExceptionClassName = e.GetType().Name;
                 }
                 SQSSender.Instance.SendResponse(request.ResponseQueueUrl, response, request.JobStatusId);
