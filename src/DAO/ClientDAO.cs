@@ -60,8 +60,8 @@ namespace AcombaService.DAO
                 status = customer.NextKey(1, true);
             }
 
-            // Flushes the last partial batch: 250 matches with a batch size of 100 go out as 100,
-            // 100, 50. With no matches nothing is sent.
+            // Flushes the last partial batch: 25 matches with a batch size of 10 go out as 10,
+            // 10, 5. With no matches nothing is sent.
             if (resultList.Count > 0)
                 SQSSender.Instance.SendEntities(syncRequest.ResponseQueueUrl, resultList);
             return counter;

@@ -52,8 +52,8 @@ namespace AcombaService.DAO
       {
         count++;
         taxExceptions.Add(AcombaService.Model.Taxes.TaxException.CreateFromAcomba(taxException));
-        // A full batch goes out right away and the list is reused. With BATCH_SIZE 100 and 250
-        // records, the sends carry 100, 100, then 50.
+        // A full batch goes out right away and the list is reused. With BATCH_SIZE 10 and 25
+        // records, the sends carry 10, 10, then 5.
         if (taxExceptions.Count == BATCH_SIZE)
         {
           SQSSender.Instance.SendEntities(syncRequest.ResponseQueueUrl, taxExceptions);
